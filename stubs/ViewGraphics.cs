@@ -1,0 +1,4 @@
+namespace JalvoRia.VBReport8.WPF
+{
+    public class ViewGraphics {}
+}
