@@ -282,7 +282,7 @@ namespace JalvoRia.VBReport8.WPF
                     {
                         case ToolBarIcon.SmallIcon:
                             toolStripSaveButton.Width = toolStripSaveButton.Height = 24;
-                            toolStripSaveButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripSaveButton.Image16.png", UriKind.Relative));
+                            toolStripSaveButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripSaveButton.Image16.png", UriKind.Absolute));
                             toolStripSaveButtonImage.Width = toolStripSaveButtonImage.Height = 16;
                             top = this.toolStripSaveButton.Margin.Top;
                             bottom = this.toolStripSaveButton.Margin.Bottom;
@@ -293,7 +293,7 @@ namespace JalvoRia.VBReport8.WPF
 
                             toolStripPrintButton.FontSize = 6;
                             toolStripPrintButton.Width = toolStripPrintButton.Height = 24;
-                            toolStripPrintButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripSplitPrintButton.Image16.png", UriKind.Relative));
+                            toolStripPrintButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripSplitPrintButton.Image16.png", UriKind.Absolute));
                             toolStripPrintButtonImage.Width = toolStripPrintButtonImage.Height = 16;
                             top = this.toolStripPrintButton.Margin.Top;
                             bottom = this.toolStripPrintButton.Margin.Bottom;
@@ -303,14 +303,14 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripSeparator2.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripFirstButton.Width = toolStripFirstButton.Height = 24;
-                            toolStripFirstButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripFirstButton.Image16.png", UriKind.Relative));
+                            toolStripFirstButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripFirstButton.Image16.png", UriKind.Absolute));
                             toolStripFirstButtonImage.Width = toolStripFirstButtonImage.Height = 16;
                             top = this.toolStripFirstButton.Margin.Top;
                             bottom = this.toolStripFirstButton.Margin.Bottom;
                             this.toolStripFirstButton.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripPrevButton.Width = toolStripPrevButton.Height = 24;
-                            toolStripPrevButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripPrevButton.Image16.png", UriKind.Relative));
+                            toolStripPrevButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripPrevButton.Image16.png", UriKind.Absolute));
                             toolStripPrevButtonImage.Width = toolStripPrevButtonImage.Height = 16;
                             top = this.toolStripPrevButton.Margin.Top;
                             bottom = this.toolStripPrevButton.Margin.Bottom;
@@ -329,14 +329,14 @@ namespace JalvoRia.VBReport8.WPF
                             this.labelTotalPage.Margin = new Thickness(0, 2, 0, 2);
 
                             toolStripNextButton.Width = toolStripNextButton.Height = 24;
-                            toolStripNextButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripNextButton.Image16.png", UriKind.Relative));
+                            toolStripNextButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripNextButton.Image16.png", UriKind.Absolute));
                             toolStripNextButtonImage.Width = toolStripNextButtonImage.Height = 16;
                             top = this.toolStripNextButton.Margin.Top;
                             bottom = this.toolStripNextButton.Margin.Bottom;
                             this.toolStripNextButton.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripLastButton.Width = toolStripLastButton.Height = 24;
-                            toolStripLastButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripLastButton.Image16.png", UriKind.Relative));
+                            toolStripLastButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripLastButton.Image16.png", UriKind.Absolute));
                             toolStripLastButtonImage.Width = toolStripLastButtonImage.Height = 16;
                             top = this.toolStripLastButton.Margin.Top;
                             bottom = this.toolStripLastButton.Margin.Bottom;
@@ -346,14 +346,14 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripSeparator3.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripZoomOutButton.Width = toolStripZoomOutButton.Height = 24;
-                            toolStripZoomOutButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripZoomOutButton.Image16.png", UriKind.Relative));
+                            toolStripZoomOutButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripZoomOutButton.Image16.png", UriKind.Absolute));
                             toolStripZoomOutButtonImage.Width = toolStripZoomOutButtonImage.Height = 16;
                             top = this.toolStripZoomOutButton.Margin.Top;
                             bottom = this.toolStripZoomOutButton.Margin.Bottom;
                             this.toolStripZoomOutButton.Margin = new Thickness(0, top, 0, bottom);
 
                             this.toolStripZoomInButton.Width = this.toolStripZoomInButton.Height = 24;
-                            toolStripZoomInButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripZoomInButton.Image16.png", UriKind.Relative));
+                            toolStripZoomInButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripZoomInButton.Image16.png", UriKind.Absolute));
                             toolStripZoomInButtonImage.Width = toolStripZoomInButtonImage.Height = 16;
                             top = this.toolStripZoomInButton.Margin.Top;
                             bottom = this.toolStripZoomInButton.Margin.Bottom;
@@ -366,21 +366,21 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripZoomComboBox.Margin = new Thickness(0, 1, 0, 1);
 
                             toolStripAllButton.Width = toolStripAllButton.Height = 24;
-                            toolStripAllButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripAllButton.Image16.png", UriKind.Relative));
+                            toolStripAllButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripAllButton.Image16.png", UriKind.Absolute));
                             toolStripAllButtonImage.Width = toolStripAllButtonImage.Height = 16;
                             top = this.toolStripAllButton.Margin.Top;
                             bottom = this.toolStripAllButton.Margin.Bottom;
                             this.toolStripAllButton.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripAsideButton.Width = toolStripAsideButton.Height = 24;
-                            toolStripAsideButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripAsideButton.Image16.png", UriKind.Relative));
+                            toolStripAsideButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripAsideButton.Image16.png", UriKind.Absolute));
                             toolStripAsideButtonImage.Width = toolStripAsideButtonImage.Height = 16;
                             top = this.toolStripAsideButton.Margin.Top;
                             bottom = this.toolStripAsideButton.Margin.Bottom;
                             this.toolStripAsideButton.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripLengthButton.Width = toolStripLengthButton.Height = 24;
-                            toolStripLengthButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripLengthButton.Image16.png", UriKind.Relative));
+                            toolStripLengthButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripLengthButton.Image16.png", UriKind.Absolute));
                             toolStripLengthButtonImage.Width = toolStripLengthButtonImage.Height = 16;
                             top = this.toolStripLengthButton.Margin.Top;
                             bottom = this.toolStripLengthButton.Margin.Bottom;
@@ -388,7 +388,7 @@ namespace JalvoRia.VBReport8.WPF
                             break;
                         case ToolBarIcon.MiddleIcon:
                             toolStripSaveButton.Width = toolStripSaveButton.Height = 32;
-                            toolStripSaveButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripSaveButton.Image24.png", UriKind.Relative));
+                            toolStripSaveButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripSaveButton.Image24.png", UriKind.Absolute));
                             toolStripSaveButtonImage.Width = toolStripSaveButtonImage.Height = 24;
                             top = this.toolStripSaveButton.Margin.Top;
                             bottom = this.toolStripSaveButton.Margin.Bottom;
@@ -398,7 +398,7 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripSeparator1.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripPrintButton.Width = toolStripPrintButton.Height = 32;
-                            toolStripPrintButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripSplitPrintButton.Image24.png", UriKind.Relative));
+                            toolStripPrintButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripSplitPrintButton.Image24.png", UriKind.Absolute));
                             toolStripPrintButtonImage.Width = toolStripPrintButtonImage.Height = 24;
                             top = this.toolStripPrintButton.Margin.Top;
                             bottom = this.toolStripPrintButton.Margin.Bottom;
@@ -408,14 +408,14 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripSeparator2.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripFirstButton.Width = toolStripFirstButton.Height = 32;
-                            toolStripFirstButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripFirstButton.Image24.png", UriKind.Relative));
+                            toolStripFirstButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripFirstButton.Image24.png", UriKind.Absolute));
                             toolStripFirstButtonImage.Width = toolStripFirstButtonImage.Height = 24;
                             top = this.toolStripFirstButton.Margin.Top;
                             bottom = this.toolStripFirstButton.Margin.Bottom;
                             this.toolStripFirstButton.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripPrevButton.Width = toolStripPrevButton.Height = 32;
-                            toolStripPrevButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripPrevButton.Image24.png", UriKind.Relative));
+                            toolStripPrevButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripPrevButton.Image24.png", UriKind.Absolute));
                             toolStripPrevButtonImage.Width = toolStripPrevButtonImage.Height = 24;
                             top = this.toolStripPrevButton.Margin.Top;
                             bottom = this.toolStripPrevButton.Margin.Bottom;
@@ -434,14 +434,14 @@ namespace JalvoRia.VBReport8.WPF
                             this.labelTotalPage.Margin = new Thickness(0, 5, 0, 5);
 
                             toolStripNextButton.Width = toolStripNextButton.Height = 32;
-                            toolStripNextButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripNextButton.Image24.png", UriKind.Relative));
+                            toolStripNextButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripNextButton.Image24.png", UriKind.Absolute));
                             toolStripNextButtonImage.Width = toolStripNextButtonImage.Height = 24;
                             top = this.toolStripNextButton.Margin.Top;
                             bottom = this.toolStripNextButton.Margin.Bottom;
                             this.toolStripNextButton.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripLastButton.Width = toolStripLastButton.Height = 32;
-                            toolStripLastButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripLastButton.Image24.png", UriKind.Relative));
+                            toolStripLastButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripLastButton.Image24.png", UriKind.Absolute));
                             toolStripLastButtonImage.Width = toolStripLastButtonImage.Height = 24;
                             top = this.toolStripLastButton.Margin.Top;
                             bottom = this.toolStripLastButton.Margin.Bottom;
@@ -451,14 +451,14 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripSeparator3.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripZoomOutButton.Width = toolStripZoomOutButton.Height = 32;
-                            toolStripZoomOutButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripZoomOutButton.Image24.png", UriKind.Relative));
+                            toolStripZoomOutButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripZoomOutButton.Image24.png", UriKind.Absolute));
                             toolStripZoomOutButtonImage.Width = toolStripZoomOutButtonImage.Height = 24;
                             top = this.toolStripZoomOutButton.Margin.Top;
                             bottom = this.toolStripZoomOutButton.Margin.Bottom;
                             this.toolStripZoomOutButton.Margin = new Thickness(0, top, 0, bottom);
 
                             this.toolStripZoomInButton.Width = this.toolStripZoomInButton.Height = 32;
-                            toolStripZoomInButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripZoomInButton.Image24.png", UriKind.Relative));
+                            toolStripZoomInButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripZoomInButton.Image24.png", UriKind.Absolute));
                             toolStripZoomInButtonImage.Width = toolStripZoomInButtonImage.Height = 24;
                             top = this.toolStripZoomInButton.Margin.Top;
                             bottom = this.toolStripZoomInButton.Margin.Bottom;
@@ -471,21 +471,21 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripZoomComboBox.Margin = new Thickness(0, 5, 0, 5);
 
                             toolStripAllButton.Width = toolStripAllButton.Height = 32;
-                            toolStripAllButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripAllButton.Image24.png", UriKind.Relative));
+                            toolStripAllButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripAllButton.Image24.png", UriKind.Absolute));
                             toolStripAllButtonImage.Width = toolStripAllButtonImage.Height = 24;
                             top = this.toolStripAllButton.Margin.Top;
                             bottom = this.toolStripAllButton.Margin.Bottom;
                             this.toolStripAllButton.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripAsideButton.Width = toolStripAsideButton.Height = 32;
-                            toolStripAsideButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripAsideButton.Image24.png", UriKind.Relative));
+                            toolStripAsideButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripAsideButton.Image24.png", UriKind.Absolute));
                             toolStripAsideButtonImage.Width = toolStripAsideButtonImage.Height = 24;
                             top = this.toolStripAsideButton.Margin.Top;
                             bottom = this.toolStripAsideButton.Margin.Bottom;
                             this.toolStripAsideButton.Margin = new Thickness(0, top, 0, bottom);
 
                             toolStripLengthButton.Width = toolStripLengthButton.Height = 32;
-                            toolStripLengthButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripLengthButton.Image24.png", UriKind.Relative));
+                            toolStripLengthButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripLengthButton.Image24.png", UriKind.Absolute));
                             toolStripLengthButtonImage.Width = toolStripLengthButtonImage.Height = 24;
                             top = this.toolStripLengthButton.Margin.Top;
                             bottom = this.toolStripLengthButton.Margin.Bottom;
@@ -493,7 +493,7 @@ namespace JalvoRia.VBReport8.WPF
                             break;
                         case ToolBarIcon.LargeIcon:
                             toolStripSaveButton.Width = toolStripSaveButton.Height = 40;
-                            toolStripSaveButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripSaveButton.Image32.png", UriKind.Relative));
+                            toolStripSaveButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripSaveButton.Image32.png", UriKind.Absolute));
                             toolStripSaveButtonImage.Width = toolStripSaveButtonImage.Height = 32;
                             top = this.toolStripSaveButton.Margin.Top;
                             bottom = this.toolStripSaveButton.Margin.Bottom;
@@ -503,7 +503,7 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripSeparator1.Margin = new Thickness(5, top, 5, bottom);
 
                             toolStripPrintButton.Width = toolStripPrintButton.Height = 40;
-                            toolStripPrintButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripSplitPrintButton.Image32.png", UriKind.Relative));
+                            toolStripPrintButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripSplitPrintButton.Image32.png", UriKind.Absolute));
                             toolStripPrintButtonImage.Width = toolStripPrintButtonImage.Height = 32;
                             top = this.toolStripPrintButton.Margin.Top;
                             bottom = this.toolStripPrintButton.Margin.Bottom;
@@ -513,14 +513,14 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripSeparator2.Margin = new Thickness(5, top, 5, bottom);
 
                             toolStripFirstButton.Width = toolStripFirstButton.Height = 40;
-                            toolStripFirstButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripFirstButton.Image32.png", UriKind.Relative));
+                            toolStripFirstButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripFirstButton.Image32.png", UriKind.Absolute));
                             toolStripFirstButtonImage.Width = toolStripFirstButtonImage.Height = 32;
                             top = this.toolStripFirstButton.Margin.Top;
                             bottom = this.toolStripFirstButton.Margin.Bottom;
                             this.toolStripFirstButton.Margin = new Thickness(5, top, 0, bottom);
 
                             toolStripPrevButton.Width = toolStripPrevButton.Height = 40;
-                            toolStripPrevButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripPrevButton.Image32.png", UriKind.Relative));
+                            toolStripPrevButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripPrevButton.Image32.png", UriKind.Absolute));
                             toolStripPrevButtonImage.Width = toolStripPrevButtonImage.Height = 32;
                             top = this.toolStripPrevButton.Margin.Top;
                             bottom = this.toolStripPrevButton.Margin.Bottom;
@@ -539,14 +539,14 @@ namespace JalvoRia.VBReport8.WPF
                             this.labelTotalPage.Margin = new Thickness(5, 5, 0, 5);
 
                             toolStripNextButton.Width = toolStripNextButton.Height = 40;
-                            toolStripNextButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripNextButton.Image32.png", UriKind.Relative));
+                            toolStripNextButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripNextButton.Image32.png", UriKind.Absolute));
                             toolStripNextButtonImage.Width = toolStripNextButtonImage.Height = 32;
                             top = this.toolStripNextButton.Margin.Top;
                             bottom = this.toolStripNextButton.Margin.Bottom;
                             this.toolStripNextButton.Margin = new Thickness(5, top, 0, bottom);
 
                             toolStripLastButton.Width = toolStripLastButton.Height = 40;
-                            toolStripLastButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripLastButton.Image32.png", UriKind.Relative));
+                            toolStripLastButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripLastButton.Image32.png", UriKind.Absolute));
                             toolStripLastButtonImage.Width = toolStripLastButtonImage.Height = 32;
                             top = this.toolStripLastButton.Margin.Top;
                             bottom = this.toolStripLastButton.Margin.Bottom;
@@ -556,14 +556,14 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripSeparator3.Margin = new Thickness(5, top, 5, bottom);
 
                             toolStripZoomOutButton.Width = toolStripZoomOutButton.Height = 40;
-                            toolStripZoomOutButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripZoomOutButton.Image32.png", UriKind.Relative));
+                            toolStripZoomOutButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripZoomOutButton.Image32.png", UriKind.Absolute));
                             toolStripZoomOutButtonImage.Width = toolStripZoomOutButtonImage.Height = 32;
                             top = this.toolStripZoomOutButton.Margin.Top;
                             bottom = this.toolStripZoomOutButton.Margin.Bottom;
                             this.toolStripZoomOutButton.Margin = new Thickness(5, top, 0, bottom);
 
                             this.toolStripZoomInButton.Width = this.toolStripZoomInButton.Height = 40;
-                            toolStripZoomInButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripZoomInButton.Image32.png", UriKind.Relative));
+                            toolStripZoomInButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripZoomInButton.Image32.png", UriKind.Absolute));
                             toolStripZoomInButtonImage.Width = toolStripZoomInButtonImage.Height = 32;
                             top = this.toolStripZoomInButton.Margin.Top;
                             bottom = this.toolStripZoomInButton.Margin.Bottom;
@@ -576,21 +576,21 @@ namespace JalvoRia.VBReport8.WPF
                             this.toolStripZoomComboBox.Margin = new Thickness(10, 5, 5, 5);
 
                             toolStripAllButton.Width = toolStripAllButton.Height = 40;
-                            toolStripAllButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripAllButton.Image32.png", UriKind.Relative));
+                            toolStripAllButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripAllButton.Image32.png", UriKind.Absolute));
                             toolStripAllButtonImage.Width = toolStripAllButtonImage.Height = 32;
                             top = this.toolStripAllButton.Margin.Top;
                             bottom = this.toolStripAllButton.Margin.Bottom;
                             this.toolStripAllButton.Margin = new Thickness(5, top, 0, bottom);
 
                             toolStripAsideButton.Width = toolStripAsideButton.Height = 40;
-                            toolStripAsideButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripAsideButton.Image32.png", UriKind.Relative));
+                            toolStripAsideButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripAsideButton.Image32.png", UriKind.Absolute));
                             toolStripAsideButtonImage.Width = toolStripAsideButtonImage.Height = 32;
                             top = this.toolStripAsideButton.Margin.Top;
                             bottom = this.toolStripAsideButton.Margin.Bottom;
                             this.toolStripAsideButton.Margin = new Thickness(5, top, 0, bottom);
 
                             toolStripLengthButton.Width = toolStripLengthButton.Height = 40;
-                            toolStripLengthButtonImage.Source = new BitmapImage(new Uri(@".\Resources\toolStripLengthButton.Image32.png", UriKind.Relative));
+                            toolStripLengthButtonImage.Source = new BitmapImage(new Uri(@"pack://application:,,,/JalvoRia.VBReport8.WPF;component/Resources/toolStripLengthButton.Image32.png", UriKind.Absolute));
                             toolStripLengthButtonImage.Width = toolStripLengthButtonImage.Height = 32;
                             top = this.toolStripLengthButton.Margin.Top;
                             bottom = this.toolStripLengthButton.Margin.Bottom;
@@ -1365,7 +1365,7 @@ namespace JalvoRia.VBReport8.WPF
                     }
                     // Version 12 is the first Excel that can open the newer Excel file type. Older
                     // installations reject such documents.
-                    if (GetExcelAppVersion() < 12 && document.ExcelFileType == ExcelFileType.Excel2007)
+                    if (Document.GetExcelAppVersion() < 12 && document.ExcelFileType == ExcelFileType.Excel2007)
                     {
                         SetError(ErrorNo.Excel2007NotInstalled);
                         return;
@@ -4361,7 +4361,7 @@ namespace JalvoRia.VBReport8.WPF
                 printDialog.PrintQueue = printQueue;
                 printDialog.PrintTicket = printTicket;
                 printDialog.Owner = Owner;
-                printDialog.isEnableProperty = true;
+                printDialog.isEnableProperty = isEnableProperty;
                 printDialog.ShowDialog();
 
                 // Cancelling the dialog keeps the previous queue and ticket.

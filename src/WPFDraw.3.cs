@@ -227,7 +227,7 @@ namespace JalvoRia.VBReport8.WPF
                         {
                             lpnts2[ll] = lpnts2[ll] / 3;
                         }
-                        PolylineEx(pt, cnt2, weight / 3, style, foreColor, backColor, lpnts2);
+                        PolylineEx(pt, cnt, weight / 3, style, foreColor, backColor, lpnts2);
                         break;
                     default:
                         // Single lines recurse once with the pattern built above. That call takes

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ViewerExample
+{
+    public partial class App : Application
+    {
+    }
+}
