@@ -50,9 +50,19 @@ namespace JalvoRia.VBReport8.WPF
             set { allPage = value; }
         }
 
+        /// <summary>
+        /// 内部倍率: スクロール範囲も用紙の大きさ × 倍率 / 100 にします。
+        /// </summary>
         public int Zoom
         {
-            set { zoom = value; }
+            set
+            {
+                zoom = value;
+                if (viewData != null)
+                {
+                    SetScrollInfo(viewData.paperWidth * zoom / 100d, viewData.paperHeight * zoom / 100d);
+                }
+            }
         }
 
         /// <summary>
@@ -122,10 +132,11 @@ namespace JalvoRia.VBReport8.WPF
                 wpfView.OnPreview(drawingContext, viewData, currentPage, allPage);
                 if (showInvalidArea)
                 {
-                    // The four bands outside the printable area, in layout pixels scaled by zoom.
+                    // The four bands outside the printable area, in layout pixels scaled by zoom. A
+                    // display DC (no printer online) can give negative widths; those bands are empty.
                     Brush band = new SolidColorBrush(Color.FromArgb(64, 128, 128, 128));
-                    double left = invalidArea.X * zoom / 100d, top = invalidArea.Y * zoom / 100d;
-                    double right = invalidArea.Width * zoom / 100d, bottom = invalidArea.Height * zoom / 100d;
+                    double left = Math.Max(0, invalidArea.X * zoom / 100d), top = Math.Max(0, invalidArea.Y * zoom / 100d);
+                    double right = Math.Max(0, invalidArea.Width * zoom / 100d), bottom = Math.Max(0, invalidArea.Height * zoom / 100d);
                     drawingContext.DrawRectangle(band, null, new Rect(0, 0, left, height));
                     drawingContext.DrawRectangle(band, null, new Rect(width - right, 0, right, height));
                     drawingContext.DrawRectangle(band, null, new Rect(left, 0, Math.Max(0, width - left - right), top));

@@ -84,7 +84,7 @@ namespace JalvoRia.VBReport8.WPF
             }
             System.Windows.Controls.PrintDialog printDialog = new System.Windows.Controls.PrintDialog();
             printDialog.PrintQueue = queue;
-            printDialog.PrintTicket = editTicket ?? queue.UserPrintTicket ?? queue.DefaultPrintTicket;
+            printDialog.PrintTicket = editTicket ?? MergeTicket(queue);
             if (printDialog.ShowDialog() == true)
             {
                 // The system dialog may switch the printer as well; the list follows it.
@@ -100,6 +100,15 @@ namespace JalvoRia.VBReport8.WPF
             }
         }
 
+        /// <summary>
+        /// 別のプリンタのチケット: そのプリンタのチケットに帳票の設定 (PrintTicket) を重ね、
+        /// そのプリンタにある設定だけを引き継ぎます。
+        /// </summary>
+        private PrintTicket MergeTicket(PrintQueue queue)
+        {
+            return queue.MergeAndValidatePrintTicket(queue.UserPrintTicket ?? queue.DefaultPrintTicket, PrintTicket).ValidatedPrintTicket;
+        }
+
         private void okButton_Click(object sender, RoutedEventArgs e)
         {
             PrintQueue queue = printerComboBox.SelectedItem as PrintQueue;
@@ -108,7 +117,7 @@ namespace JalvoRia.VBReport8.WPF
                 return;
             }
             PrintQueue = queue;
-            PrintTicket = editTicket ?? queue.UserPrintTicket ?? queue.DefaultPrintTicket;
+            PrintTicket = editTicket ?? MergeTicket(queue);
             result = true;
             DialogResult = true;
         }

@@ -4361,7 +4361,7 @@ namespace JalvoRia.VBReport8.WPF
                 printDialog.PrintQueue = printQueue;
                 printDialog.PrintTicket = printTicket;
                 printDialog.Owner = Owner;
-                printDialog.isEnableProperty = isEnableProperty;
+                printDialog.isEnableProperty = true;
                 printDialog.ShowDialog();
 
                 // Cancelling the dialog keeps the previous queue and ticket.

@@ -92,12 +92,13 @@ namespace JalvoRia.VBReport8.WPF
         }
 
         /// <summary>
-        /// Fills a dot of radius r centred at (x, y).
+        /// Fills a dot of radius r centred at (x, y); below 1 it is a one-pixel dot (radius 0.5).
         /// </summary>
         internal void Circle(int x, int y, int r, System.Drawing.Color color)
         {
             var brush = new SolidColorBrush(Color.FromArgb(color.A, color.R, color.G, color.B));
-            drawingContext.DrawEllipse(brush, null, new Point(x, y), r, r);
+            double radius = r < 1 ? 0.5 : r;
+            drawingContext.DrawEllipse(brush, null, new Point(x, y), radius, radius);
         }
 
         #endregion

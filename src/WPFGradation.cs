@@ -27,8 +27,8 @@ namespace JalvoRia.VBReport8.WPF
         /// <summary>
         /// Fills the polygon pt with the gradient laid over the area at (rcX, rcY) of size rcWidth
         /// by rcHeight. type &amp; 7: 1 top to bottom, 2 left to right, 3 top-left to bottom-right,
-        /// 4 bottom-left to top-right, 5 from the centre outwards; any other value as 1. Nothing
-        /// is drawn without stops.
+        /// 4 bottom-left to top-right, 5 from the top-left corner outwards, 6 and 7 from the centre
+        /// outwards; any other value as 1. Nothing is drawn without stops.
         /// </summary>
         internal void Draw(WPFDraw draw, double rcX, double rcY, double rcWidth, double rcHeight, Point[] pt)
         {
@@ -49,14 +49,18 @@ namespace JalvoRia.VBReport8.WPF
                     brush = new LinearGradientBrush(stops, new Point(rcX, rcY + rcHeight), new Point(rcX + rcWidth, rcY));
                     break;
                 case 5:
-                    // The ellipse of the last stop passes through the corners of the area.
-                    var centre = new Point(rcX + rcWidth / 2, rcY + rcHeight / 2);
+                case 6:
+                case 7:
+                    // The ellipse of the last stop passes through the farthest corner of the area.
+                    bool fromCorner = (type & 0x07) == 5;
+                    var centre = fromCorner ? new Point(rcX, rcY) : new Point(rcX + rcWidth / 2, rcY + rcHeight / 2);
+                    double reach = fromCorner ? Math.Sqrt(2) : 1 / Math.Sqrt(2);
                     brush = new RadialGradientBrush(stops)
                     {
                         Center = centre,
                         GradientOrigin = centre,
-                        RadiusX = rcWidth / Math.Sqrt(2),
-                        RadiusY = rcHeight / Math.Sqrt(2)
+                        RadiusX = rcWidth * reach,
+                        RadiusY = rcHeight * reach
                     };
                     break;
                 default:

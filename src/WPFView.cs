@@ -78,9 +78,16 @@ namespace JalvoRia.VBReport8.WPF
             set { invalidArea = value; }
         }
 
+        /// <summary>
+        /// 計測に使うデバイスの Graphics: WPFDraw は描画ピクセルで計測するため、単位を Pixel にします。
+        /// </summary>
         public System.Drawing.Graphics Graphics
         {
-            set { graphics = value; }
+            set
+            {
+                graphics = value;
+                graphics.PageUnit = System.Drawing.GraphicsUnit.Pixel;
+            }
         }
 
         #endregion
@@ -140,7 +147,8 @@ namespace JalvoRia.VBReport8.WPF
             wpfDraw.document = document;
             wpfDraw.excelFileType = document.ExcelFileType;
             wpfDraw.dpiX = dpiX;
-            wpfDraw.dpiY = dpiY;
+            // Cells are placed with dpiX on both axes, so text and patterns use it too.
+            wpfDraw.dpiY = dpiX;
             wpfDraw.zoom = zoom;
             wpfDraw.pageZoom = Math.Max(1, zoom * scale / 100);
             wpfDraw.dblpageZoom = zoom * scale / 100d;

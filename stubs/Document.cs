@@ -140,11 +140,20 @@ namespace JalvoRia.VBReport8.WPF
         }
 
         /// <summary>
-        /// Excel の既定のパレットの色を返します。パレットにない番号 (-1: 自動など) は黒です。
+        /// Excel の既定のパレットの色を返します。1 から 7 は 9 から 15 と同じ色、65 (ウィンドウの背景) は白、
+        /// パレットにない番号 (64: 自動など) は黒です。
         /// </summary>
-        /// <param name="index">パレット番号 (8 から 63)</param>
+        /// <param name="index">パレット番号 (1 から 65)</param>
         public System.Drawing.Color GetPalette(int index)
         {
+            if (index >= 1 && index <= 7)
+            {
+                index += 8;
+            }
+            else if (index == 65)
+            {
+                return System.Drawing.Color.White;
+            }
             HSSFColor color;
             if (HSSFColor.GetIndexHash().TryGetValue(index, out color))
             {

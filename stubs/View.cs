@@ -368,24 +368,44 @@ namespace JalvoRia.VBReport8.WPF
 
         private void DrawShape(XGraphics graphics, ShapeInfo shape, double left, double top)
         {
-            if (shape.lineColor.IsEmpty)
-            {
-                return;
-            }
-            XPen pen = new XPen(ToXColor(shape.lineColor), shape.lineWeight / 12700d);
-            pen.DashStyle = (shape.lineStyle & 0xf) < shapeDash.Length ? shapeDash[shape.lineStyle & 0xf] : XDashStyle.Solid;
             XPoint start = new XPoint(left + shape.left, top + shape.top);
             XPoint end = new XPoint(start.X + shape.width, start.Y + shape.height);
             XRect rect = new XRect(start, end);
+            XSize corner = new XSize(shape.radius * 2, shape.radius * 2);
             XGraphicsState state = graphics.Save();
             graphics.RotateAtTransform(shape.rotation, new XPoint(rect.X + rect.Width / 2, rect.Y + rect.Height / 2));
-            switch (shape.kind)
+            // As in the preview, closed shapes are filled before the outline: a gradient from top
+            // to bottom, else the fill colour.
+            XBrush brush = null;
+            if (shape.gradationType != 0)
             {
-                case ShapeKind.Rectangle: graphics.DrawRectangle(pen, rect); break;
-                case ShapeKind.RoundRectangle: graphics.DrawRoundedRectangle(pen, rect, new XSize(shape.radius * 2, shape.radius * 2)); break;
-                case ShapeKind.Ellipse: graphics.DrawEllipse(pen, rect); break;
-                case ShapeKind.Arc: graphics.DrawArc(pen, rect, shape.angleStart, shape.angleEnd - shape.angleStart); break;
-                case ShapeKind.Line: graphics.DrawLine(pen, start, end); break;
+                brush = new XLinearGradientBrush(rect, ToXColor(shape.gradationColor1), ToXColor(shape.gradationColor2), XLinearGradientMode.Vertical);
+            }
+            else if (!shape.fillColor.IsEmpty)
+            {
+                brush = new XSolidBrush(ToXColor(shape.fillColor));
+            }
+            if (brush != null)
+            {
+                switch (shape.kind)
+                {
+                    case ShapeKind.Rectangle: graphics.DrawRectangle(brush, rect); break;
+                    case ShapeKind.RoundRectangle: graphics.DrawRoundedRectangle(brush, rect, corner); break;
+                    case ShapeKind.Ellipse: graphics.DrawEllipse(brush, rect); break;
+                }
+            }
+            if (!shape.lineColor.IsEmpty)
+            {
+                XPen pen = new XPen(ToXColor(shape.lineColor), shape.lineWeight / 12700d);
+                pen.DashStyle = (shape.lineStyle & 0xf) < shapeDash.Length ? shapeDash[shape.lineStyle & 0xf] : XDashStyle.Solid;
+                switch (shape.kind)
+                {
+                    case ShapeKind.Rectangle: graphics.DrawRectangle(pen, rect); break;
+                    case ShapeKind.RoundRectangle: graphics.DrawRoundedRectangle(pen, rect, corner); break;
+                    case ShapeKind.Ellipse: graphics.DrawEllipse(pen, rect); break;
+                    case ShapeKind.Arc: graphics.DrawArc(pen, rect, shape.angleStart, shape.angleEnd - shape.angleStart); break;
+                    case ShapeKind.Line: graphics.DrawLine(pen, start, end); break;
+                }
             }
             graphics.Restore(state);
         }
