@@ -15,8 +15,7 @@ namespace JalvoRia.VBReport8.WPF
         View view;
         Document document;
         System.Drawing.Graphics graphics;
-        int dpiX = 96;              // レイアウトの解像度
-        int dpiY = 96;
+        int dpiX = 96;              // レイアウトの解像度 (両方向)
         int displayDpiX = 96;       // 画面の解像度
         int displayDpiY = 96;
         int zoom = 100;             // 内部倍率
@@ -98,10 +97,12 @@ namespace JalvoRia.VBReport8.WPF
             displayDpiY = dpiY;
         }
 
+        /// <summary>
+        /// レイアウトの解像度: セルも文字も両方向とも dpiX で置くため、dpiY は使いません。
+        /// </summary>
         public void SetDpi(int dpiX, int dpiY)
         {
             this.dpiX = dpiX;
-            this.dpiY = dpiY;
         }
 
         public void SetZoom(int zoom, int scale)
