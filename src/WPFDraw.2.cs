@@ -65,7 +65,8 @@ namespace JalvoRia.VBReport8.WPF
             var layoutRect = new RectangleF(0, 0, 65536, 65536);
             var region = graphics.MeasureCharacterRanges("0123456789", font, layoutRect, sf);
             var rect = region[0].GetBounds(graphics);
-            var hSz = new Size((int)rect.Width / 10, (int)rect.X);
+            region[0].Dispose();
+            var hSz = new Size((int)rect.Width / 10, (int)rect.Height);
             int nHMax = hSz.Width; // 半角幅
             int nHeightMax = hSz.Height; // 行の高さ
 
@@ -269,6 +270,7 @@ namespace JalvoRia.VBReport8.WPF
                                 sf.SetMeasurableCharacterRanges(mchr);
                                 region = graphics.MeasureCharacterRanges("0123456789", font, layoutRect, sf);
                                 rect = region[0].GetBounds(graphics);
+                                region[0].Dispose();
                                 nHMax = (int) rect.Width / 10;
                                 nHeightMax = (int) rect.Height;
                             }
@@ -298,6 +300,7 @@ namespace JalvoRia.VBReport8.WPF
                                 sf.SetMeasurableCharacterRanges(mchr);
                                 region = graphics.MeasureCharacterRanges(chars, font, layoutRect, sf);
                                 rect = region[0].GetBounds(graphics);
+                                region[0].Dispose();
                                 // An empty measurement, such as for a control character, falls
                                 // back to the digit metrics so every character still advances.
                                 hSz.Width = (int)rect.Width != 0 ? (int) rect.Width : nHMax;
@@ -516,6 +519,8 @@ namespace JalvoRia.VBReport8.WPF
 
                             case '\x0003':
 
+                            case '\x0004':
+
                             case '\x000d':
                                 {
                                     break;
@@ -583,7 +588,7 @@ namespace JalvoRia.VBReport8.WPF
                                         charsetChange = false;
                                         fontSizeSave = fontPoint;
                                         if ((fontStyle & (FS_SUPERSCRIPT | FS_SUBSCRIPT)) != 0)
-                                            fontSizeSave = fontSizeSave / 2d;
+                                            fontSizeSave = fontSizeSave * 2 / 3;
                                         fontStyleSave = FontStyle.Regular;
                                         if ((fontStyle & FS_BOLD) != 0)
                                         {
@@ -608,6 +613,7 @@ namespace JalvoRia.VBReport8.WPF
                                         sf.SetMeasurableCharacterRanges(mchr);
                                         region = graphics.MeasureCharacterRanges("■", font, layoutRect, sf);
                                         rect = region[0].GetBounds(graphics);
+                                        region[0].Dispose();
                                         wSz = (int) rect.Width;
                                         // Half of the left offset of "■" is subtracted from each
                                         // column's x so the glyph box starts near the cell edge.
@@ -854,6 +860,7 @@ namespace JalvoRia.VBReport8.WPF
                                 }
 
                             case '\x0002':
+                            case '\x0004':
                                 {
                                     break;
                                 }
@@ -1115,6 +1122,7 @@ namespace JalvoRia.VBReport8.WPF
 
             // Each rebuild disposes the previous font, so only this last one is left to release.
             font.Dispose();
+            sf.Dispose();
         }
 
         /// <summary>

@@ -398,6 +398,7 @@ namespace JalvoRia.VBReport8.WPF
                         // screen dpi over 96. This keeps the pattern the same size on the page at
                         // any zoom.
                         brush.Viewport = new Rect(0, 0, (bitmap.Width * zoom * dpiX / 96.0 / 100.0), (bitmap.Height * zoom * dpiY / 96.0 / 100.0));
+                        bitmap.Dispose();
                         brush.ViewportUnits = BrushMappingMode.Absolute;
                         // Dividing by 12700 converts the weight into the width unit that
                         // DrawPatternLine takes.
@@ -487,8 +488,8 @@ namespace JalvoRia.VBReport8.WPF
                             // point equals the last. The start is mitred against the closing
                             // segment using pt[cnt-2] as the previous point, so the first corner
                             // matches the others.
-                            if ((((style & 0x3F00) >> 8) != 0) || ((o1 > 1) && (clearside == false) && (brk == false) &&
-                                (l == 0) && (pt[0].X == pt[cnt - 1].X) && (len1 == 0) && (pt[0].Y == pt[cnt - 1].Y)))
+                            if (((((style & 0x3F00) >> 8) != 0) || (o1 > 1)) && (clearside == false) && (brk == false) &&
+                                (l == 0) && (pt[0].X == pt[cnt - 1].X) && (len1 == 0) && (pt[0].Y == pt[cnt - 1].Y))
                             {
                                 Point[] ret;
                                 c_pt[0] = pt[cnt - 2];

@@ -122,7 +122,13 @@ namespace JalvoRia.VBReport8.WPF
                     break;
                 case 2:
                     // Vertical bands run from left to right across the full height, and the colour
-                    // is blended over dpx2 instead of dpy2.
+                    // is blended over dpx2 instead of dpy2. The step is recomputed for the x span,
+                    // as type 9 does.
+                    dStep = dpx2 / dDiv;
+                    if (dStep < 1)
+                    {
+                        dStep = 1;
+                    }
                     for (double dPos = 0; dPos < dpx2; dPos += dStep)
                     {
                         drawingContext.PushClip(pg);
@@ -280,8 +286,8 @@ namespace JalvoRia.VBReport8.WPF
                         (byte)(g1 + ((g2 - g1) * dPos / dpy2)),
                         (byte)(b1 + ((b2 - b1) * dPos / dpy2))));
 
-                        pt[0].X = rcWidth - (dpx1 + (dpx2 * (dPos + dStep) / dpy2));    pt[0].Y = dPos;
-                        pt[1].X = rcWidth - (dpx1 + (dpx2 * dPos / dpy2));              pt[1].Y = dPos;
+                        pt[0].X = rcWidth - (dpx1 + (dpx2 * (dPos + dStep) / dpy2));    pt[0].Y = rcY;
+                        pt[1].X = rcWidth - (dpx1 + (dpx2 * dPos / dpy2));              pt[1].Y = rcY;
                         pt[2].X = rcWidth - (dpx1 + (dpx2 * dPos / dpy2));              pt[2].Y = rcY + dpy1 + dPos;
                         pt[3].X = rcWidth - (dpx1 + (dpx2 * (dPos + dStep) / dpy2));    pt[3].Y = rcY + dpy1 + dPos;
 
@@ -297,10 +303,10 @@ namespace JalvoRia.VBReport8.WPF
                         myPathGeometry = new PathGeometry();
                         myPathFigure = new PathFigure();
 
-                        pt[0].X = rcWidth - dpx1 + ((dpx2 * (dPos + dStep)) / dpy2);    pt[0].Y = rcY + dpy1 + dPos;
+                        pt[0].X = rcWidth - (dpx1 + ((dpx2 * (dPos + dStep)) / dpy2));  pt[0].Y = rcY + dpy1 + dPos;
                         pt[1].X = rcWidth;                                              pt[1].Y = rcY + dpy1 + dPos;
                         pt[2].X = rcWidth;                                              pt[2].Y = rcY + dpy1 + dPos + dStep;
-                        pt[3].X = rcWidth - dpx1 + ((dpx2 * (dPos + dStep)) / dpy2);    pt[3].Y = rcY + dpy1 + dPos + dStep;
+                        pt[3].X = rcWidth - (dpx1 + ((dpx2 * (dPos + dStep)) / dpy2));  pt[3].Y = rcY + dpy1 + dPos + dStep;
 
                         myPathFigure.StartPoint = pt[0];
                         myPathFigure.Segments.Add(new LineSegment(pt[1], false));
@@ -331,7 +337,7 @@ namespace JalvoRia.VBReport8.WPF
                         pt[0].X = rcWidth - (dpx1 + (dpx2 * (dPos + dStep) / dpy2));    pt[0].Y = rcHeight - (dpy1 + dPos);
                         pt[1].X = rcWidth - (dpx1 + (dpx2 * dPos / dpy2));              pt[1].Y = rcHeight - (dpy1 + dPos);
                         pt[2].X = rcWidth - (dpx1 + (dpx2 * dPos / dpy2));              pt[2].Y = rcHeight;
-                        pt[3].X = rcWidth - (dpx1 + (dpx2 * dPos / dpy2));              pt[3].Y = rcHeight;
+                        pt[3].X = rcWidth - (dpx1 + (dpx2 * (dPos + dStep) / dpy2));    pt[3].Y = rcHeight;
 
                         myPathFigure.StartPoint = pt[0];
                         myPathFigure.Segments.Add(new LineSegment(pt[1], false));
@@ -498,15 +504,9 @@ namespace JalvoRia.VBReport8.WPF
             {
                 if (angle != 0)
                 {
-                    // A very large slope stands in for a point with X equal to 0, so that Atan
-                    // gives an angle close to vertical instead of dividing by zero.
-                    ds = 10000000000.0;
-                    if (pt[tt2].X != 0)
-                    {
-                        ds = pt[tt2].Y / pt[tt2].X;
-                    }
-
-                    ds = Math.Atan(ds) + dr;
+                    // Atan2 keeps the quadrant, so points with a negative X or on the Y axis
+                    // rotate the right way.
+                    ds = Math.Atan2(pt[tt2].Y, pt[tt2].X) + dr;
                     double drr = Math.Sqrt(pt[tt2].X * pt[tt2].X + pt[tt2].Y * pt[tt2].Y);
 
                     // The rotated coordinates are truncated to whole numbers. The shift added
@@ -656,7 +656,7 @@ namespace JalvoRia.VBReport8.WPF
                 // At a sharp corner, where the bisector point would be more than six times off
                 // away, inner vertices are cut into two points instead of one long spike. This is
                 // skipped when edge is set.
-                if (tt1 > -1 && tt1 < count - 1 && !edge && d > off * 6)
+                if (tt1 > -1 && tt1 < count - 2 && !edge && d > off * 6)
                 {
                     if (flg && sign != false || (!flg && !sign))
                     {

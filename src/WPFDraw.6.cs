@@ -454,6 +454,7 @@ namespace JalvoRia.VBReport8.WPF
             // The viewport sizes one tile in device pixels for the current dpi and zoom, so the
             // hatch keeps the same printed density at any magnification.
             img.Viewport = new Rect(0, 0, sDraw.Width * this.zoom * dpiX / 96d / 100d, sDraw.Height * this.zoom * dpiY / 96d / 100d);
+            sDraw.Dispose();
             img.ViewportUnits = BrushMappingMode.Absolute;
             return img;
         }
@@ -558,7 +559,7 @@ namespace JalvoRia.VBReport8.WPF
                     {
                         // Keeps the part of the current dash that lies past the start, so drawing
                         // resumes partway through it.
-                        Line[shno] = (lshift - wLen) * 600 / dpiX * zoom / 96;
+                        Line[shno] = (lshift - wLen) * 600 / dpiX / zoom * 96;
                         lshift = wLen;
                         break;
                     }

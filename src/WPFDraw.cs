@@ -16,7 +16,7 @@ namespace JalvoRia.VBReport8.WPF
             if (count == 0 || (count == 1 && (textInfo[0].text == null || textInfo[0].text.Length == 0))) return;
             for (int j = 0; j < count; j++) {
                 // Text that starts a run with a fill marker is never passed to TextOutR.
-                if (textInfo[j].text[0] == '\x04' && alcO97 == 255) alcO97 = 0;
+                if (textInfo[j].text.Length != 0 && textInfo[j].text[0] == '\x04' && alcO97 == 255) alcO97 = 0;
             }
             if (alcO97 == 255) {
                 TextOutR(textInfo, count, org, rc, alcO97, alcV, alcK, alcH, fSFit, sIdnt, clip, 0);
@@ -37,7 +37,7 @@ namespace JalvoRia.VBReport8.WPF
             int fontULine = (textInfo[0].fontULine != 0) ? textInfo[0].fontULine : this.fontULine;
             double dblFont;
 
-            char c = textInfo[0].text[0];
+            char c = (textInfo[0].text.Length != 0) ? textInfo[0].text[0] : '\0';
             bool isDBCS = ((c < 256) && c != '\\') ? false : true;
             bool isFontChange = false;
 
@@ -70,10 +70,11 @@ namespace JalvoRia.VBReport8.WPF
             
             System.Drawing.Region[] regions = graphics.MeasureCharacterRanges("0123456789", font, layoutRect, sFormat);
             System.Drawing.RectangleF rect = regions[0].GetBounds(graphics);
+            regions[0].Dispose();
 
             // sz0w is the average digit width. Example: ten digits 70 px wide give 7. Digits reuse
             // it, so columns of numbers line up.
-            System.Drawing.Size sz = new System.Drawing.Size(((int)rect.Width) / 10, (int)rect.X);
+            System.Drawing.Size sz = new System.Drawing.Size(((int)rect.Width) / 10, (int)rect.Height);
 
             int sz0w = sz.Width, sz0h = sz.Height;
             int outCnt = 0;
@@ -163,7 +164,10 @@ namespace JalvoRia.VBReport8.WPF
                 ranges[0] = new System.Drawing.CharacterRange(0, textInfo[clcnt].text.Length);
                 sFormat.SetMeasurableCharacterRanges(ranges);
                 regions = graphics.MeasureCharacterRanges(textInfo[clcnt].text, fonttmp, layoutRect, sFormat);
-                rect = regions[0].GetBounds(graphics);
+                // An empty run gives no region and measures as nothing.
+                rect = (regions.Length != 0) ? regions[0].GetBounds(graphics) : System.Drawing.RectangleF.Empty;
+                if (regions.Length != 0) regions[0].Dispose();
+                fonttmp.Dispose();
 
                 outLineWidth[clcnt] = (int)rect.Width;
                 outCtWidth[clcnt] = (int)rect.X;
@@ -216,6 +220,7 @@ namespace JalvoRia.VBReport8.WPF
                             sFormat.SetMeasurableCharacterRanges(ranges);
                             regions = graphics.MeasureCharacterRanges(strtest, font, layoutRect, sFormat);
                             rect = regions[0].GetBounds(graphics);
+                            regions[0].Dispose();
                             sz.Width = ((int)rect.Width);
                             sz.Height = ((int)rect.Height);
                         }
@@ -231,6 +236,8 @@ namespace JalvoRia.VBReport8.WPF
                         alcH = 1;
                         TextOut(textInfo, 1, org, rc, alcO97, alcV, alcK, alcH, fSFit, sIdnt, clip, angle, isComp);
                         if (ss2.Length == 0) {
+                            font.Dispose();
+                            sFormat.Dispose();
                             return;
                         }
                         s = textInfo[0].text = ss2;
@@ -243,6 +250,7 @@ namespace JalvoRia.VBReport8.WPF
                         sFormat.SetMeasurableCharacterRanges(ranges);
                         regions = graphics.MeasureCharacterRanges(s, font, layoutRect, sFormat);
                         rect = regions[0].GetBounds(graphics);
+                        regions[0].Dispose();
                         outLineWidth[clcnt0] = (int)(rect.Width);
                         outCtWidth[clcnt0] = (int)rect.X;
                         alcH = 3;
@@ -297,7 +305,8 @@ namespace JalvoRia.VBReport8.WPF
                         ranges[0] = new System.Drawing.CharacterRange(0, textInfo[clcnt0].text.Length);
                         sFormat.SetMeasurableCharacterRanges(ranges);
                         regions = graphics.MeasureCharacterRanges(textInfo[clcnt0].text, font, layoutRect, sFormat);
-                        rect = regions[0].GetBounds(graphics);
+                        rect = (regions.Length != 0) ? regions[0].GetBounds(graphics) : System.Drawing.RectangleF.Empty;
+                        if (regions.Length != 0) regions[0].Dispose();
                         outLineWidth[cnt0] += ((int)rect.Width);
                         outCtWidth[cnt0] = ((int)rect.X);
                         break;
@@ -333,6 +342,7 @@ namespace JalvoRia.VBReport8.WPF
                             regions = graphics.MeasureCharacterRanges("0123456789", font, layoutRect, sFormat);
 
                             rect = regions[0].GetBounds(graphics);
+                            regions[0].Dispose();
                             sz0w = (int)(rect.Width) / 10; sz0h = (int)(rect.Height);
                         }
 
@@ -358,6 +368,7 @@ namespace JalvoRia.VBReport8.WPF
                             sFormat.SetMeasurableCharacterRanges(ranges);
                             regions = graphics.MeasureCharacterRanges(strtest, font, layoutRect, sFormat);
                             rect = regions[0].GetBounds(graphics);
+                            regions[0].Dispose();
                             // Empty bounds fall back to the digit size.
                             sz.Width = ((int)(rect.Width) != 0) ? (int)(rect.Width) : sz0w; sz.Height = ((int)(rect.Height) != 0) ? (int)(rect.Height) : sz0h;
                         }
@@ -385,6 +396,7 @@ namespace JalvoRia.VBReport8.WPF
                                     sFormat.SetMeasurableCharacterRanges(ranges);
                                     regions = graphics.MeasureCharacterRanges(tms, font, layoutRect, sFormat);
                                     rect = regions[0].GetBounds(graphics);
+                                    regions[0].Dispose();
                                     if ((rect.Width >= xMax) || (c == '\n')) {
                                         if (isMB || c == ' ') {
                                             fixwidth = clcnt; outFixWidth[outCnt] += extraSpace; extraSpace = 0;
@@ -402,6 +414,7 @@ namespace JalvoRia.VBReport8.WPF
                                                 sFormat.SetMeasurableCharacterRanges(ranges);
                                                 regions = graphics.MeasureCharacterRanges(tms, font, layoutRect, sFormat);
                                                 rect = regions[0].GetBounds(graphics);
+                                                regions[0].Dispose();
                                             }
                                         }
                                         outLineWidth[outCnt] = ((int)rect.Width);
@@ -453,6 +466,7 @@ namespace JalvoRia.VBReport8.WPF
                                 sFormat.SetMeasurableCharacterRanges(ranges);
                                 regions = graphics.MeasureCharacterRanges(tms, font, layoutRect, sFormat);
                                 rect = regions[0].GetBounds(graphics);
+                                regions[0].Dispose();
                                 outLineWidth[outCnt] = (int)(rect.Width);
                                 outCtWidth[outCnt] = ((int)rect.X);
                             }
@@ -635,7 +649,7 @@ namespace JalvoRia.VBReport8.WPF
                 totalHeight += outLineHeight[clcnt];
             }
             if (outCnt > 1) {
-                totalHeight += Tools.Round9((double)(6 * dpiY * zoom / 100), 300) * (outCnt - 1);
+                totalHeight += Tools.Round9((double)(5 * dpiY * zoom / 100), 300) * (outCnt - 1);
             }
             // xTb is a scale in thousandths, and 1000 draws at full size. Example: xMax 200 with a
             // widest line of 250 gives 800, so glyphs are drawn at 80%.
@@ -1217,6 +1231,7 @@ namespace JalvoRia.VBReport8.WPF
             // Each font replaced in this method was disposed when it was replaced; this disposes
             // the last one.
             font.Dispose();
+            sFormat.Dispose();
         }
     }
 }

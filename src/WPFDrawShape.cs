@@ -59,19 +59,16 @@ namespace JalvoRia.VBReport8.WPF
 
             if (shapeInfo.rotation != 0)
             {
-                // PolyOffset rotates about the origin and takes each point's angle from Y / X, so
-                // the points are moved relative to the box's top-left corner, where none has a
-                // negative X. The offset then puts the rotated centre back on the box centre.
-                double hw = (rc.Width - rc.X) / 2.0;
-                double hh = (rc.Height - rc.Y) / 2.0;
-                double dr = shapeInfo.rotation * 2 * draw.dblPai / 360;
+                // PolyOffset rotates about the origin, so the points are moved relative to the box
+                // centre and the offset puts them back around it.
+                double cx = (rc.X + rc.Width) / 2.0;
+                double cy = (rc.Y + rc.Height) / 2.0;
                 for (int i = 0; i < n; i++)
                 {
-                    pt[i].X -= rc.X;
-                    pt[i].Y -= rc.Y;
+                    pt[i].X -= cx;
+                    pt[i].Y -= cy;
                 }
-                draw.PolyOffset(rc.X + hw - (hw * Math.Cos(dr) - hh * Math.Sin(dr)),
-                    rc.Y + hh - (hw * Math.Sin(dr) + hh * Math.Cos(dr)), shapeInfo.rotation, pt, n);
+                draw.PolyOffset(cx, cy, shapeInfo.rotation, pt, n);
             }
 
             if (closed)
