@@ -1031,7 +1031,7 @@ namespace JalvoRia.VBReport8.WPF
             set
             {
                 // A height of 0 collapses the status bar row. SizeChanged subtracts 24 only while
-                // the bar is visible.
+                // the bar is shown.
                 showStatusBar = statusStrip.IsEnabled = value;
                 string height = value ? "24" : "0";
                 GridLengthConverter glc = new GridLengthConverter();
@@ -1566,11 +1566,11 @@ namespace JalvoRia.VBReport8.WPF
             // 8) plus the 24-high status bar. Hidden bars give their height back. The extra 16 in
             // each direction leaves room for the scroll bars.
             int margin = 56 + (int)toolbarIcon * 8;
-            if (!toolStrip.IsVisible)
+            if (!showToolBar)
             {
                 margin -= 32 + (int)toolbarIcon * 8;
             }
-            if (!statusStrip.IsVisible)
+            if (!showStatusBar)
             {
                 margin -= 24;
             }
@@ -2143,6 +2143,7 @@ namespace JalvoRia.VBReport8.WPF
                     var cr = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(regPath);
                     if (cr != null)
                     {
+                        cr.Close();
                         excelApp = i;
                         return excelApp;
                     }
@@ -2249,7 +2250,7 @@ namespace JalvoRia.VBReport8.WPF
                 return;
             }
 
-            int count = paperInfos.Length;
+            int count = paperInfos != null ? paperInfos.Length : 0;
             // The printer's paper list is scanned from the end when the paper kind is in the upper
             // half of the count, and from the start otherwise. For example, with count 40 and kind
             // 30, start is 39 and Math.Abs(start - i) visits 39, 38, …, 0. Every index is still
@@ -3872,6 +3873,7 @@ namespace JalvoRia.VBReport8.WPF
                     }
                     catch
                     {
+                        errorNo = ErrorNo.PrintAbort;
                         break;
                     }
                     DoEvents();
