@@ -55,9 +55,9 @@ namespace JalvoRia.VBReport8.WPF
         int viewZoom = 100;
         int zoom = 100;
         int nowPage = 0;
-        int zoom2 = 100;
-        int zoom3 = 100;
-        int zoom4 = 100;
+        int zoomRequest = 100;
+        int displayZoom = 100;
+        int fitZoom = 100;
         int currentPage = 0;
         int allPage = 0;
         int printPage = 0;
@@ -1160,7 +1160,7 @@ namespace JalvoRia.VBReport8.WPF
         [Browsable(false)]
         public int InternalViewZoom
         {
-            get { return zoom3; }
+            get { return displayZoom; }
         }
 
         /// <summary>
@@ -1560,7 +1560,7 @@ namespace JalvoRia.VBReport8.WPF
             bounds = e.NewSize;
             // Zoom is applied once before and once after bounds are reduced to the usable area.
             // Fit modes are computed from bounds, so the second call uses the final size.
-            SetInternalZoom(GetInternalZoom2());
+            SetInternalZoom(GetResizeZoom());
 
             // This is the vertical space outside the scroll area: toolbar height (32 + icon size *
             // 8) plus the 24-high status bar. Hidden bars give their height back. The extra 16 in
@@ -1581,7 +1581,7 @@ namespace JalvoRia.VBReport8.WPF
             {
                 previewControl.SetScrollInfo(viewData.paperWidth * zoom / 100d, viewData.paperHeight * zoom / 100d);
             }
-            SetInternalZoom(GetInternalZoom2());
+            SetInternalZoom(GetResizeZoom());
         }
         void timer_Tick(object sender, EventArgs e)
         {
@@ -1780,9 +1780,9 @@ namespace JalvoRia.VBReport8.WPF
             {
                 return;
             }
-            // zoom3 is the displayed percentage even in fit modes, so zooming in or out steps by
-            // 10 from what is currently shown. For example, a fitted 231 % steps to 241 %. The
-            // fallback to 100 applies only if zoom3 still holds a negative mode.
+            // displayZoom is the displayed percentage even in fit modes, so zooming in or out steps
+            // by 10 from what is currently shown. For example, a fitted 231 % steps to 241 %. The
+            // fallback to 100 applies only if displayZoom still holds a negative mode.
             int zoom = GetInternalZoom() >= 0 ? GetInternalZoom() : 100;
             SetZoom(zoom + 10);
             if (viewData != null)
@@ -2559,7 +2559,7 @@ namespace JalvoRia.VBReport8.WPF
             previewControl.CurrentPage = currentPage;
             view.ViewPage = wpfView.ViewPage = nowPage;
             view.ReCalc = wpfView.ReCalc = true;
-            SetInternalZoom(zoom2);
+            SetInternalZoom(zoomRequest);
             // The result is stored back into save* and the live print state is restored, so a page
             // change during a print job takes effect only after the job finishes.
             if (viewerStatus == ViewerStatus.Printing)
@@ -2651,13 +2651,14 @@ namespace JalvoRia.VBReport8.WPF
             }
             int newZoom = internalZoom;
             // All three zoom fields take the raw request first. Negative values are the fit modes
-            // (-1 whole page, -2 fit width, -3 fit height). zoom2 keeps that request so a later
-            // page change or resize can replay it through SetInternalZoom(zoom2). zoom4 stays
-            // negative only while a fit mode is active, and GetInternalZoom2 relies on that.
-            zoom4 = zoom3 = zoom2 = newZoom;
-            if (zoom3 > 600)
+            // (-1 whole page, -2 fit width, -3 fit height). zoomRequest keeps that request so a
+            // later page change or resize can replay it through SetInternalZoom(zoomRequest).
+            // fitZoom stays negative only while a fit mode is active, and GetResizeZoom relies on
+            // that.
+            fitZoom = displayZoom = zoomRequest = newZoom;
+            if (displayZoom > 600)
             {
-                zoom3 = 600;
+                displayZoom = 600;
             }
             if (viewData == null)
             {
@@ -2713,10 +2714,10 @@ namespace JalvoRia.VBReport8.WPF
                     {
                         newZoom = 3;
                     }
-                    // zoom3 converts the fitted value back into a screen-style percentage for the
-                    // combo box and the zoom buttons. For example, 37 with dpiX 600 gives 37 * 600
-                    // / 96 = 231.
-                    zoom3 = newZoom * dpiX / 96;
+                    // displayZoom converts the fitted value back into a screen-style percentage for
+                    // the combo box and the zoom buttons. For example, 37 with dpiX 600 gives 37 *
+                    // 600 / 96 = 231.
+                    displayZoom = newZoom * dpiX / 96;
                     break;
                 case -2:
                     newZoom = (int)(rect.Width - scrollMargin) * 100 / viewData.paperWidth;
@@ -2724,7 +2725,7 @@ namespace JalvoRia.VBReport8.WPF
                     {
                         newZoom = 3;
                     }
-                    zoom3 = newZoom * dpiX / 96;
+                    displayZoom = newZoom * dpiX / 96;
                     break;
                 case -3:
                     newZoom = (int)(rect.Height - scrollMargin) * 100 / viewData.paperHeight;
@@ -2732,14 +2733,14 @@ namespace JalvoRia.VBReport8.WPF
                     {
                         newZoom = 3;
                     }
-                    zoom3 = newZoom * dpiX / 96;
+                    displayZoom = newZoom * dpiX / 96;
                     break;
                 default:
                     // A fixed percentage is turned into the internal zoom, which is measured
                     // against the printer resolution dpiX rather than the 96-dpi screen. For
-                    // example, 100 % with dpiX 600 gives 96 * 100 / 600 = 16. zoom4 takes the
+                    // example, 100 % with dpiX 600 gives 96 * 100 / 600 = 16. fitZoom takes the
                     // converted value, so it stops being negative and the fit mode is dropped.
-                    zoom4 = newZoom = 96 * newZoom / dpiX;
+                    fitZoom = newZoom = 96 * newZoom / dpiX;
                     break;
             }
             if (newZoom < 3)
@@ -2773,18 +2774,19 @@ namespace JalvoRia.VBReport8.WPF
 
         private int GetInternalZoom()
         {
-            return zoom3;
+            return displayZoom;
         }
 
-        private int GetInternalZoom2()
+        private int GetResizeZoom()
         {
-            // While a fit mode is active (zoom4 negative), the mode itself is returned so that a
-            // resize refits the page. Otherwise zoom3, the percentage the user chose, is returned.
-            if (zoom4 >= 0)
+            // While a fit mode is active (fitZoom negative), the mode itself is returned so that a
+            // resize refits the page. Otherwise displayZoom, the percentage the user chose, is
+            // returned.
+            if (fitZoom >= 0)
             {
-                return zoom3;
+                return displayZoom;
             }
-            return zoom4;
+            return fitZoom;
         }
 
         #endregion
@@ -3539,7 +3541,7 @@ namespace JalvoRia.VBReport8.WPF
             }
             // The preview zoom and page are reapplied, since fit-mode zoom and page data were not
             // updated while isPDFSaving was set.
-            SetInternalZoom(zoom2);
+            SetInternalZoom(zoomRequest);
             SetPage(viewPage, false);
             return errorNo;
         }
