@@ -92,7 +92,7 @@ namespace JalvoRia.VBReport8.WPF
         bool rePaint = false;
 
         Window owner;
-        ErrorNo printFlg;
+        ErrorNo printStatus;
         FixedDocument fixedDocument;
         ViewData printPageViewData;
         int fetchPageNo = -1;
@@ -3956,7 +3956,7 @@ namespace JalvoRia.VBReport8.WPF
         /// FixedDocument の非同期書き込みで印刷を行います
         /// </summary>
         /// <returns>エラー番号</returns>
-        private ErrorNo PrintOutExecute2(string documentName, string pageInfo, int printCopies)
+        private ErrorNo PrintOutFixedDocument(string documentName, string pageInfo, int printCopies)
         {
             DoEvents();
 
@@ -4060,7 +4060,7 @@ namespace JalvoRia.VBReport8.WPF
                 // Each pass prints at most internalJobPages pages as one FixedDocument. For
                 // example, printMax 5, printPage 3 and internalJobPages 2 give 2.
                 int pageCount = (printMax - printPage) > internalJobPages ? internalJobPages : (printMax - printPage);
-                printFlg = ErrorNo.Success;
+                printStatus = ErrorNo.Success;
                 if (pageCount > 0)
                 {
                     fixedDocument = new FixedDocument();
@@ -4069,14 +4069,14 @@ namespace JalvoRia.VBReport8.WPF
                         fixedDocument.Pages.Add(new PageContent());
                     }
                     // The first page of the batch is prepared before WriteAsync. The remaining
-                    // pages are fetched from Printer_WritingProgressChanged as the writer reports
-                    // progress.
-                    printFlg = FetchPrintPage(0);
-                    if (printFlg == ErrorNo.Success)
+                    // pages are fetched from xpsDocumentWriter_WritingProgressChanged as the
+                    // writer reports progress.
+                    printStatus = FetchPrintPage(0);
+                    if (printStatus == ErrorNo.Success)
                     {
                         XpsDocumentWriter xpsDocumentWriter = System.Printing.PrintQueue.CreateXpsDocumentWriter(printQueue);
-                        xpsDocumentWriter.WritingProgressChanged += new System.Windows.Documents.Serialization.WritingProgressChangedEventHandler(Printer_WritingProgressChanged);
-                        xpsDocumentWriter.WritingCompleted += new System.Windows.Documents.Serialization.WritingCompletedEventHandler(Printer_WritingCompleted);
+                        xpsDocumentWriter.WritingProgressChanged += new System.Windows.Documents.Serialization.WritingProgressChangedEventHandler(xpsDocumentWriter_WritingProgressChanged);
+                        xpsDocumentWriter.WritingCompleted += new System.Windows.Documents.Serialization.WritingCompletedEventHandler(xpsDocumentWriter_WritingCompleted);
                         xpsDocumentWriter.WritingCancelled += new System.Windows.Documents.Serialization.WritingCancelledEventHandler(xpsDocumentWriter_WritingCancelled);
                         printQueue.CurrentJobSettings.Description = documentName;
                         try
@@ -4085,24 +4085,24 @@ namespace JalvoRia.VBReport8.WPF
                         }
                         catch
                         {
-                            printFlg = ErrorNo.PrintAbort;
+                            printStatus = ErrorNo.PrintAbort;
                         }
                         DoEvents();
-                        bool flg = false;
-                        // The UI thread polls until a writer event changes printFlg: PrintEnd on
+                        bool cancelled = false;
+                        // The UI thread polls until a writer event changes printStatus: PrintEnd on
                         // completion, PrintAbort on cancel. DoEvents lets those events and the
                         // progress dialog run.
-                        while (printFlg == ErrorNo.Success)
+                        while (printStatus == ErrorNo.Success)
                         {
-                            if (flg == false)
+                            if (cancelled == false)
                             {
                                 bool stop = SetProgress(ProgressType.Printing, printPage, printMax);
                                 //進捗ダイアログの取り消しボタン押下
                                 if (stop == true)
                                 {
-                                    xpsDocumentWriter.WritingProgressChanged -= new System.Windows.Documents.Serialization.WritingProgressChangedEventHandler(Printer_WritingProgressChanged);
+                                    xpsDocumentWriter.WritingProgressChanged -= new System.Windows.Documents.Serialization.WritingProgressChangedEventHandler(xpsDocumentWriter_WritingProgressChanged);
                                     xpsDocumentWriter.CancelAsync();
-                                    flg = true;
+                                    cancelled = true;
                                 }
                             }
                             Thread.Sleep(500);
@@ -4116,11 +4116,11 @@ namespace JalvoRia.VBReport8.WPF
                 {
                     // PrintEnd means this batch finished normally, so the loop starts the next
                     // batch. Any other flag ends printing with that flag as the result.
-                    if (printFlg == ErrorNo.PrintEnd)
+                    if (printStatus == ErrorNo.PrintEnd)
                     {
                         continue;
                     }
-                    errorNo = printFlg;
+                    errorNo = printStatus;
                 }
                 break;
             }
@@ -4203,31 +4203,31 @@ namespace JalvoRia.VBReport8.WPF
         }
         /// <summary>
         /// Each handler detaches itself, because a new XpsDocumentWriter is created for every
-        /// batch. printFlg ends the polling loop in PrintOutExecute2.
+        /// batch. printStatus ends the polling loop in PrintOutFixedDocument.
         /// </summary>
-        private void Printer_WritingCompleted(object sender, System.Windows.Documents.Serialization.WritingCompletedEventArgs e)
+        private void xpsDocumentWriter_WritingCompleted(object sender, System.Windows.Documents.Serialization.WritingCompletedEventArgs e)
         {
-            ((XpsDocumentWriter)sender).WritingCompleted -= new System.Windows.Documents.Serialization.WritingCompletedEventHandler(Printer_WritingCompleted);
+            ((XpsDocumentWriter)sender).WritingCompleted -= new System.Windows.Documents.Serialization.WritingCompletedEventHandler(xpsDocumentWriter_WritingCompleted);
             if (e.Cancelled)
             {
-                printFlg = ErrorNo.PrintAbort;
+                printStatus = ErrorNo.PrintAbort;
             }
             else
             {
-                printFlg = ErrorNo.PrintEnd;
+                printStatus = ErrorNo.PrintEnd;
             }
         }
         private void xpsDocumentWriter_WritingCancelled(object sender, System.Windows.Documents.Serialization.WritingCancelledEventArgs e)
         {
             ((XpsDocumentWriter)sender).WritingCancelled -= new System.Windows.Documents.Serialization.WritingCancelledEventHandler(xpsDocumentWriter_WritingCancelled);
-            printFlg = ErrorNo.PrintAbort;
+            printStatus = ErrorNo.PrintAbort;
         }
-        private void Printer_WritingProgressChanged(object sender, System.Windows.Documents.Serialization.WritingProgressChangedEventArgs e)
+        private void xpsDocumentWriter_WritingProgressChanged(object sender, System.Windows.Documents.Serialization.WritingProgressChangedEventArgs e)
         {
             ErrorNo err = ErrorNo.PrintError;
             // Once the writer has run out of pages or finished, further progress reports are
             // ignored.
-            if (printFlg == ErrorNo.PrintOver || printFlg == ErrorNo.PrintEnd)
+            if (printStatus == ErrorNo.PrintOver || printStatus == ErrorNo.PrintEnd)
             {
                 return;
             }
@@ -4244,13 +4244,13 @@ namespace JalvoRia.VBReport8.WPF
                 err = FetchPrintPage(e.Number);
                 if (err != ErrorNo.Success)
                 {
-                    ((XpsDocumentWriter)sender).WritingProgressChanged -= new System.Windows.Documents.Serialization.WritingProgressChangedEventHandler(Printer_WritingProgressChanged);
+                    ((XpsDocumentWriter)sender).WritingProgressChanged -= new System.Windows.Documents.Serialization.WritingProgressChangedEventHandler(xpsDocumentWriter_WritingProgressChanged);
                     ((XpsDocumentWriter)sender).CancelAsync();
                 }
             }
             else
             {
-                ((XpsDocumentWriter)sender).WritingProgressChanged -= new System.Windows.Documents.Serialization.WritingProgressChangedEventHandler(Printer_WritingProgressChanged);
+                ((XpsDocumentWriter)sender).WritingProgressChanged -= new System.Windows.Documents.Serialization.WritingProgressChangedEventHandler(xpsDocumentWriter_WritingProgressChanged);
             }
         }
         #endregion
