@@ -4709,26 +4709,26 @@ namespace JalvoRia.VBReport8.WPF
             previewControl.SetDpi(dpiX, dpiY);
         }
 
-        internal bool GetPrintPage(int count1, ref int count2, ref int startNo, ref int from, ref int to, ref int refCopies, int total)
+        internal bool GetPrintPage(int sheetNo, ref int pageNo, ref int startNo, ref int from, ref int to, ref int refCopies, int total)
         {
             refCopies = copyCount;
             bool required = false;
             while (true)
             {
-                // count2 advances through overall page numbers until one inside printPageInfo is
-                // found. The search stops at allPage or at the end of sheet count1, whose pages
+                // pageNo advances through overall page numbers until one inside printPageInfo is
+                // found. The search stops at allPage or at the end of sheet sheetNo, whose pages
                 // start after the total pages counted before it.
-                if (!((count2 <= allPage) && (document.ReportInfo[count1].realPageCount + total) >= count2))
+                if (!((pageNo <= allPage) && (document.ReportInfo[sheetNo].realPageCount + total) >= pageNo))
                 {
                     break;
                 }
                 FromTo fromTo = new FromTo(printPageInfo);
-                required = fromTo.Check(count2);
+                required = fromTo.Check(pageNo);
                 if (required)
                 {
                     break;
                 }
-                count2++;
+                pageNo++;
             }
             if (required)
             {
@@ -4736,9 +4736,8 @@ namespace JalvoRia.VBReport8.WPF
                 // page number whose position among pages allowed by the sheet's own pageInfo
                 // equals that value. For example, with sheet pageInfo "2-5" and relative value 2,
                 // the result is from = 3.
-                int tempValue = count2;
-                tempValue -= total;
-                FromTo fromTo = new FromTo(document.ReportInfo[count1].pageInfo);
+                int sheetPage = pageNo - total;
+                FromTo fromTo = new FromTo(document.ReportInfo[sheetNo].pageInfo);
                 int v = 0;
                 from = 1;
                 while (true)
@@ -4747,13 +4746,13 @@ namespace JalvoRia.VBReport8.WPF
                     {
                         v++;
                     }
-                    if (v == tempValue)
+                    if (v == sheetPage)
                     {
                         break;
                     }
                     from++;
                 }
-                startNo = count2 - from + 1;
+                startNo = pageNo - from + 1;
                 to = from;
             }
             return required;
@@ -4768,9 +4767,9 @@ namespace JalvoRia.VBReport8.WPF
             // responsive.
             if (showProgressDialog == false)
             {
-                ReportProgressEventArgs ppea = new ReportProgressEventArgs(progressType, count, total, stop);
-                OnProgress(ppea);
-                stop = ppea.Stop;
+                ReportProgressEventArgs progressEventArgs = new ReportProgressEventArgs(progressType, count, total, stop);
+                OnProgress(progressEventArgs);
+                stop = progressEventArgs.Stop;
             }
             else
             {
@@ -4795,11 +4794,11 @@ namespace JalvoRia.VBReport8.WPF
         private void Run()
         {
             allPage = 0;
-            int count1 = 0;
+            int sheetNo = 0;
             pageArray.Clear();
             ViewData getViewData = null;
             bool isValid = false;
-            while (GetViewData(count1, ref getViewData, ref isValid) == true)
+            while (GetViewData(sheetNo, ref getViewData, ref isValid) == true)
             {
                 if (isValid == false || printerCount == 0)
                 {
@@ -4816,19 +4815,19 @@ namespace JalvoRia.VBReport8.WPF
                             getViewData.pageRectCount = 0;
                             getViewData.pageRect.Clear();
                             SetPaperSize(getViewData);
-                            allPage += view.MakeItem(getViewData, count1, ref pageArray);
+                            allPage += view.MakeItem(getViewData, sheetNo, ref pageArray);
                             wpfView.SetDefaultFont(getViewData.defFontName, getViewData.defFontPoint, getViewData.defFontStyle,
                                 getViewData.defFontULine, view.CharWidth);
                             getViewData.isComplete = true;
-                            ReportInfo reportInfo = document.ReportInfo[count1];
+                            ReportInfo reportInfo = document.ReportInfo[sheetNo];
                             reportInfo.realPageCount = getViewData.pageRectCount;
                         }
                         catch
                         {
-                            count1++;
+                            sheetNo++;
                             continue;
                         }
-                        count1++;
+                        sheetNo++;
                     }
                     Thread.Sleep(1);
                 }
@@ -4903,8 +4902,8 @@ namespace JalvoRia.VBReport8.WPF
             errorNo = err;
             if (errorNo != ErrorNo.Success)
             {
-                ReportErrorEventArgs pea = new ReportErrorEventArgs(errorNo);
-                OnError(pea);
+                ReportErrorEventArgs errorEventArgs = new ReportErrorEventArgs(errorNo);
+                OnError(errorEventArgs);
             }
         }
 
