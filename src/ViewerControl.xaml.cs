@@ -165,7 +165,7 @@ namespace JalvoRia.VBReport8.WPF
 
 
         /// <summary>
-        /// Windows 形式ビューワココントロールクラス
+        /// Windows 形式ビューワコントロールクラス
         /// </summary>
         public ViewerControl()
         {
@@ -1236,7 +1236,7 @@ namespace JalvoRia.VBReport8.WPF
         }
         #endregion
 
-        #region プリンタingプロパティー
+        #region 印刷プロパティー
 
         /// <summary>
         /// 保存するファイル名を指定します。
@@ -1563,8 +1563,8 @@ namespace JalvoRia.VBReport8.WPF
             SetInternalZoom(GetResizeZoom());
 
             // This is the vertical space outside the scroll area: toolbar height (32 + icon size *
-            // 8) plus the 24-high status bar. Hidden bars give their height back. The extra 16 in
-            // each direction leaves room for the scroll bars.
+            // 8) plus the 24-high status bar. Hidden bars give their height back. The extra
+            // scrollMargin in each direction leaves room for the scroll bars.
             int margin = 56 + (int)toolbarIcon * 8;
             if (!showToolBar)
             {
@@ -1575,8 +1575,8 @@ namespace JalvoRia.VBReport8.WPF
                 margin -= 24;
             }
             this.bounds.Height -= margin;
-            this.bounds.Width -= 16;
-            this.bounds.Height -= 16;
+            this.bounds.Width -= scrollMargin;
+            this.bounds.Height -= scrollMargin;
             if (viewData != null)
             {
                 previewControl.SetScrollInfo(viewData.paperWidth * zoom / 100d, viewData.paperHeight * zoom / 100d);
@@ -1610,18 +1610,18 @@ namespace JalvoRia.VBReport8.WPF
                     }
                     // While layout is running the total may still grow, so SetPage appends "+" to
                     // the total and keeps Next and Last enabled.
-                    SetPage(viewPage, viewerStatus == ViewerStatus.Running ? true : false);
+                    SetPage(viewPage, viewerStatus == ViewerStatus.Running);
                     SetZoom(viewZoom);
                     // Save stays disabled when the filter is empty, which SetFilter produces for
                     // Excel-only saving without a suitable Excel.
                     if (enableSaveButton && saveFileDialog.Filter != "")
                     {
-                        toolStripSaveButton.IsEnabled = viewerStatus == ViewerStatus.Running ? false : true;
+                        toolStripSaveButton.IsEnabled = viewerStatus != ViewerStatus.Running;
                     }
 
                     if (enablePrintButton)
                     {
-                        toolStripPrintButton.IsEnabled = viewerStatus == ViewerStatus.Running ? false : true;
+                        toolStripPrintButton.IsEnabled = viewerStatus != ViewerStatus.Running;
                     }
                     if (rePaint && viewData != null && viewData.isComplete)
                     {
@@ -1646,10 +1646,8 @@ namespace JalvoRia.VBReport8.WPF
             }
             if (saveFileName.Length != 0)
             {
-                string saveDir = "";
-                string saveFile = "";
-                saveDir = System.IO.Path.GetDirectoryName(saveFileName);
-                saveFile = System.IO.Path.GetFileName(saveFileName);
+                string saveDir = System.IO.Path.GetDirectoryName(saveFileName);
+                string saveFile = System.IO.Path.GetFileName(saveFileName);
                 if (saveDir != "")
                 {
                     saveFileDialog.InitialDirectory = saveDir;
@@ -1879,7 +1877,7 @@ namespace JalvoRia.VBReport8.WPF
             }
             if (page >= 1 && page <= allPage)
             {
-                SetPage(page, viewerStatus == ViewerStatus.Running ? true : false);
+                SetPage(page, viewerStatus == ViewerStatus.Running);
                 this.InvalidateVisual();
                 previewControl.InvalidateVisual();
             }
@@ -2038,7 +2036,7 @@ namespace JalvoRia.VBReport8.WPF
                 }
                 if (page >= 1 && page <= allPage)
                 {
-                    SetPage(page, viewerStatus == ViewerStatus.Running ? true : false);
+                    SetPage(page, viewerStatus == ViewerStatus.Running);
                     this.InvalidateVisual();
                     previewControl.InvalidateVisual();
                 }
@@ -3345,7 +3343,7 @@ namespace JalvoRia.VBReport8.WPF
             }
             viewerStatus = ViewerStatus.Idling;
             document.IsProcessing = false;
-            isSaved = (errorNo == ErrorNo.Success) ? true : false;
+            isSaved = errorNo == ErrorNo.Success;
             SetError(errorNo);
             if (errorNo == ErrorNo.Success && saveMessage.Length != 0)
             {
@@ -3361,8 +3359,7 @@ namespace JalvoRia.VBReport8.WPF
         /// <returns>エラー番号</returns>
         public ErrorNo SavePDF(string fileName)
         {
-            ErrorNo errorNo = ErrorNo.Success;
-            errorNo = DocumentStatus();
+            ErrorNo errorNo = DocumentStatus();
             if (errorNo != ErrorNo.Success)
             {
                 SetError(errorNo);
@@ -3534,7 +3531,7 @@ namespace JalvoRia.VBReport8.WPF
             }
             viewerStatus = ViewerStatus.Idling;
             document.IsProcessing = false;
-            isPDFSaved = (errorNo == ErrorNo.Success) ? true : false;
+            isPDFSaved = errorNo == ErrorNo.Success;
             if (errorNo == ErrorNo.Success && saveMessage.Length != 0)
             {
                 MessageBox.Show(saveMessage);
@@ -3757,7 +3754,7 @@ namespace JalvoRia.VBReport8.WPF
                 }
                 viewerStatus = ViewerStatus.Idling;
                 document.IsProcessing = false;
-                isPrinted = (errorNo == ErrorNo.Success) ? true : false;
+                isPrinted = errorNo == ErrorNo.Success;
 
                 SetError(errorNo);
                 return errorNo;
@@ -3941,13 +3938,13 @@ namespace JalvoRia.VBReport8.WPF
             view.ViewPage = wpfView.ViewPage = nowPage;
             // currentPage was restored to the preview page, which is 1-based. The sheet's scale is
             // looked up through pageArray, so the preview zoom is reapplied to the right sheet.
-            wpfView.SetZoom(zoom, document.ViewData[(pageArray[currentPage - 1]).sheetNo].scale);
+            wpfView.SetZoom(zoom, document.ViewData[pageArray[currentPage - 1].sheetNo].scale);
             SetPage(currentPage, false);
             this.InvalidateVisual();
             previewControl.InvalidateVisual();
             viewerStatus = ViewerStatus.Idling;
             document.IsProcessing = false;
-            isPrinted = (errorNo == ErrorNo.Success) ? true : false;
+            isPrinted = errorNo == ErrorNo.Success;
             SetError(errorNo);
             return errorNo;
         }
@@ -4031,7 +4028,7 @@ namespace JalvoRia.VBReport8.WPF
                 }
                 viewerStatus = ViewerStatus.Idling;
                 document.IsProcessing = false;
-                isPrinted = (errorNo == ErrorNo.Success) ? true : false;
+                isPrinted = errorNo == ErrorNo.Success;
                 SetError(errorNo);
                 return errorNo;
             }
@@ -4145,13 +4142,12 @@ namespace JalvoRia.VBReport8.WPF
             previewControl.InvalidateVisual();
             viewerStatus = ViewerStatus.Idling;
             document.IsProcessing = false;
-            isPrinted = (errorNo == ErrorNo.Success) ? true : false;
+            isPrinted = errorNo == ErrorNo.Success;
             SetError(errorNo);
             return errorNo;
         }
         private ErrorNo FetchPrintPage(int i)
         {
-            ErrorNo err = ErrorNo.PrintError;
             while (true)
             {
                 // fetchPageNo keeps its position across batches and is advanced to the next page
@@ -4160,8 +4156,7 @@ namespace JalvoRia.VBReport8.WPF
                 fetchPageNo++;
                 if (fetchPageNo >= allPage)
                 {
-                    err = ErrorNo.PrintOver;
-                    return err;
+                    return ErrorNo.PrintOver;
                 }
                 if (fromTo.Check(fetchPageNo + 1))
                 {
@@ -4171,7 +4166,7 @@ namespace JalvoRia.VBReport8.WPF
             printPage++;
             nowPage = pageArray[fetchPageNo].pageNo;
             view.ViewPage = wpfView.ViewPage = nowPage;
-            printPageViewData = document.ViewData[(pageArray[fetchPageNo]).sheetNo];
+            printPageViewData = document.ViewData[pageArray[fetchPageNo].sheetNo];
 
             SetPrinterInfo();
             wpfView.SetZoom(9600 / dpiX, printPageViewData.scale);
@@ -4198,8 +4193,7 @@ namespace JalvoRia.VBReport8.WPF
             wpfView.SetDpi(dpiX, dpiY);
             wpfView.OnPrint(drawingContext, printPageViewData, nowPage, allPage);
             drawingContext.Close();
-            err = ErrorNo.Success;
-            return err;
+            return ErrorNo.Success;
         }
         /// <summary>
         /// Each handler detaches itself, because a new XpsDocumentWriter is created for every
@@ -4231,7 +4225,7 @@ namespace JalvoRia.VBReport8.WPF
             {
                 return;
             }
-            if ((fixedDocument.Pages[e.Number - 1].Child.Children).Count > 0)
+            if (fixedDocument.Pages[e.Number - 1].Child.Children.Count > 0)
             {
                 fixedDocument.Pages[e.Number - 1].Child.Children.RemoveAt(0);
             }
@@ -4402,7 +4396,7 @@ namespace JalvoRia.VBReport8.WPF
                         viewData.paperName = viewData.paperInfo.PaperName;
                         viewData.paperWidthOrg = viewData.paperInfo.Width;
                         viewData.paperHeightOrg = viewData.paperInfo.Height;
-                        viewData.userPaper = viewData.paperKind <= Tools.MaxPaper ? false : true;
+                        viewData.userPaper = viewData.paperKind > Tools.MaxPaper;
                     }
                     // The orientation code follows the convention used elsewhere: 0 for landscape,
                     // 2 for portrait.
@@ -4688,12 +4682,12 @@ namespace JalvoRia.VBReport8.WPF
             // offset, scaled to dpiX/dpiY. For example, physical width 5100, HORZRES 4800 and
             // offset 150 give a right margin of 150.
             invalidArea = new System.Drawing.Rectangle(
-                GetDeviceCaps(hdc.HDC, (int)PHYSICALOFFSETX) * dpiX / windowsDpiX,
-                GetDeviceCaps(hdc.HDC, (int)PHYSICALOFFSETY) * dpiY / windowsDpiY,
-                (GetDeviceCaps(hdc.HDC, (int)PHYSICALWIDTH) - GetDeviceCaps(hdc.HDC, (int)HORZRES) -
-                    GetDeviceCaps(hdc.HDC, (int)PHYSICALOFFSETX)) * dpiX / windowsDpiX,
-                (GetDeviceCaps(hdc.HDC, (int)PHYSICALHEIGHT) - GetDeviceCaps(hdc.HDC, (int)VERTRES) -
-                    GetDeviceCaps(hdc.HDC, (int)PHYSICALOFFSETY)) * dpiY / windowsDpiY);
+                GetDeviceCaps(hdc.HDC, PHYSICALOFFSETX) * dpiX / windowsDpiX,
+                GetDeviceCaps(hdc.HDC, PHYSICALOFFSETY) * dpiY / windowsDpiY,
+                (GetDeviceCaps(hdc.HDC, PHYSICALWIDTH) - GetDeviceCaps(hdc.HDC, HORZRES) -
+                    GetDeviceCaps(hdc.HDC, PHYSICALOFFSETX)) * dpiX / windowsDpiX,
+                (GetDeviceCaps(hdc.HDC, PHYSICALHEIGHT) - GetDeviceCaps(hdc.HDC, VERTRES) -
+                    GetDeviceCaps(hdc.HDC, PHYSICALOFFSETY)) * dpiY / windowsDpiY);
             // Callers that do not target the printer get square pixels even while printing.
             if (isPrinter == false)
             {
@@ -4936,7 +4930,7 @@ namespace JalvoRia.VBReport8.WPF
         }
 
         /// <summary>
-        /// Dosument オブジェクトの状態を取得する
+        /// Document オブジェクトの状態を取得する
         /// </summary>
         /// <returns>エラー情報</returns>
         private ErrorNo DocumentStatus()
@@ -4982,8 +4976,7 @@ namespace JalvoRia.VBReport8.WPF
                
                 double winWidth = progressDialog.Width;
                 double winHeight = progressDialog.Height;
-                System.Windows.Point point;
-                point = new System.Windows.Point();
+                System.Windows.Point point = new System.Windows.Point();
                 // With an owner of known size, the dialog is centred on it. For example, an 800 ×
                 // 600 owner at (100, 100) and a 300 × 120 dialog give (350, 340). Otherwise the
                 // dialog is simply owned by Owner.
