@@ -197,13 +197,13 @@ namespace JalvoRia.VBReport8.WPF
 
         /// <summary>
         /// Returns the direction of the segment from pt[index] to pt[index + 1], in the range [0,
-        /// 2π). PAI is π/2. Screen Y grows downward, so PAI points straight down and PAI * 3 points
-        /// up. For example, (0,0) to (0,5) gives π/2.
+        /// 2π). PI90 is π/2. Screen Y grows downward, so PI90 points straight down and PI90 * 3
+        /// points up. For example, (0,0) to (0,5) gives π/2.
         /// </summary>
         internal double GetRadian(System.Drawing.Point[] pt, int index)
         {
             double rt;
-            double PAI = 180 * dblPai / 360;
+            double PI90 = 180 * dblPai / 360;
             int sx = index < 0 ? -1 : pt[index].X;
             int sy = index < 0 ? -1 : pt[index].Y;
             // On the last point the end falls back to (-1,-1) and is not read past the array.
@@ -214,18 +214,18 @@ namespace JalvoRia.VBReport8.WPF
             {
                 if (ey < sy)
                 {
-                    rt = PAI * 3;
+                    rt = PI90 * 3;
                 }
                 else
                 {
-                    rt = PAI;
+                    rt = PI90;
                 }
             }
             else if (sy == ey)
             {
                 if (ex < sx)
                 {
-                    rt = PAI * 2;
+                    rt = PI90 * 2;
                 }
                 else
                 {
@@ -240,18 +240,18 @@ namespace JalvoRia.VBReport8.WPF
                 }
                 else
                 {
-                    rt = Math.Atan((double)(sx - ex) / (double)(ey - sy)) + PAI;
+                    rt = Math.Atan((double)(sx - ex) / (double)(ey - sy)) + PI90;
                 }
             }
             else
             {
                 if (sx <= ex)
                 {
-                    rt = Math.Atan((double)(ex - sx) / (double)(sy - ey)) + PAI * 3;
+                    rt = Math.Atan((double)(ex - sx) / (double)(sy - ey)) + PI90 * 3;
                 }
                 else
                 {
-                    rt = Math.Atan((double)(sy - ey) / (double)(sx - ex)) + PAI * 2;
+                    rt = Math.Atan((double)(sy - ey) / (double)(sx - ex)) + PI90 * 2;
                 }
             }
             return rt;
@@ -263,7 +263,7 @@ namespace JalvoRia.VBReport8.WPF
         internal double GetRadian(Point[] pt, int index)
         {
             double rt;
-            double PAI = 180 * dblPai / 360;
+            double PI90 = 180 * dblPai / 360;
             double sx = index < 0 ? -1 : pt[index].X;
             double sy = index < 0 ? -1 : pt[index].Y;
             double ex = index == pt.Length - 1 ? -1 : pt[index + 1].X;
@@ -273,18 +273,18 @@ namespace JalvoRia.VBReport8.WPF
             {
                 if (ey < sy)
                 {
-                    rt = PAI * 3;
+                    rt = PI90 * 3;
                 }
                 else
                 {
-                    rt = PAI;
+                    rt = PI90;
                 }
             }
             else if (sy == ey)
             {
                 if (ex < sx)
                 {
-                    rt = PAI * 2;
+                    rt = PI90 * 2;
                 }
                 else
                 {
@@ -299,18 +299,18 @@ namespace JalvoRia.VBReport8.WPF
                 }
                 else
                 {
-                    rt = Math.Atan((double)(sx - ex) / (double)(ey - sy)) + PAI;
+                    rt = Math.Atan((double)(sx - ex) / (double)(ey - sy)) + PI90;
                 }
             }
             else
             {
                 if (sx <= ex)
                 {
-                    rt = Math.Atan((double)(ex - sx) / (double)(sy - ey)) + PAI * 3;
+                    rt = Math.Atan((double)(ex - sx) / (double)(sy - ey)) + PI90 * 3;
                 }
                 else
                 {
-                    rt = Math.Atan((double)(sy - ey) / (double)(sx - ex)) + PAI * 2;
+                    rt = Math.Atan((double)(sy - ey) / (double)(sx - ex)) + PI90 * 2;
                 }
             }
             return rt;
@@ -491,14 +491,14 @@ namespace JalvoRia.VBReport8.WPF
             }
 
             theta = GetRadian360(sx, sy, ex, ey);
-            double PI = GetRadian360(0, 0, 0, 1);
+            double PI90 = GetRadian360(0, 0, 0, 1);
             double PI135 = GetRadian360(0, 0, -1, 1);
 
             // The directions straight up and straight left are folded onto down and right. Without
             // this, a line drawn in either direction could shift by half its thickness and end up
             // on a different side of the cell edge.
-            if (theta == PI * 3) theta = PI;
-            if (theta == PI * 2) theta = 0;
+            if (theta == PI90 * 3) theta = PI90;
+            if (theta == PI90 * 2) theta = 0;
 
             int zoom = this.zoom;
             double dist = Math.Sqrt(Math.Pow(sx - ex, 2d) + Math.Pow(sy - ey, 2d));
@@ -511,14 +511,14 @@ namespace JalvoRia.VBReport8.WPF
                 if (size < 3) size = 3;
                 double ls1 = size / 2;
                 double ls2 = size - ls1;
-                LineOut2(sx + ls1 * Math.Cos(theta + PI) - ls2 * Math.Sin(theta + PI), sy + ls1 * Math.Sin(theta + PI) + ls2 * Math.Cos(theta + PI), 
-                    ex + ls1 * Math.Cos(theta + PI) - (-ls2) * Math.Sin(theta + PI), ey + ls1 * Math.Sin(theta + PI) + (-ls2) * Math.Cos(theta + PI), color, Line, true);
-                LineOut2(sx + (-ls2) * Math.Cos(theta + PI) - ls2 * Math.Sin(theta + PI), sy + (-ls2) * Math.Sin(theta + PI) + ls2 * Math.Cos(theta + PI),
-                    ex + (-ls2) * Math.Cos(theta + PI) - (-ls2) * Math.Sin(theta + PI), ey + (-ls2) * Math.Sin(theta + PI) + (-ls2) * Math.Cos(theta + PI), color, Line, true);
+                LineOut2(sx + ls1 * Math.Cos(theta + PI90) - ls2 * Math.Sin(theta + PI90), sy + ls1 * Math.Sin(theta + PI90) + ls2 * Math.Cos(theta + PI90), 
+                    ex + ls1 * Math.Cos(theta + PI90) - (-ls2) * Math.Sin(theta + PI90), ey + ls1 * Math.Sin(theta + PI90) + (-ls2) * Math.Cos(theta + PI90), color, Line, true);
+                LineOut2(sx + (-ls2) * Math.Cos(theta + PI90) - ls2 * Math.Sin(theta + PI90), sy + (-ls2) * Math.Sin(theta + PI90) + ls2 * Math.Cos(theta + PI90),
+                    ex + (-ls2) * Math.Cos(theta + PI90) - (-ls2) * Math.Sin(theta + PI90), ey + (-ls2) * Math.Sin(theta + PI90) + (-ls2) * Math.Cos(theta + PI90), color, Line, true);
                 return;
             }
 
-            double angle = PI;
+            double angle = PI90;
             if (((int)line[0] & 2) != 0) angle = PI135;
 
             var thickness = line[1];
@@ -602,7 +602,7 @@ namespace JalvoRia.VBReport8.WPF
                 double ye = sy + lshift * Math.Sin(theta);
 
                 // Each dash is a quadrilateral around the centre line, split ls11 / ls22 across
-                // the two sides. Tilting by PI135 instead of PI gives slanted ends.
+                // the two sides. Tilting by PI135 instead of PI90 gives slanted ends.
                 pt[0].X = xs + ls11 * Math.Cos(theta + angle);
                 pt[0].Y = ys + ls11 * Math.Sin(theta + angle);
                 pt[1].X = xe + ls11 * Math.Cos(theta + angle);

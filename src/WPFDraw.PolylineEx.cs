@@ -410,7 +410,7 @@ namespace JalvoRia.VBReport8.WPF
             double θ;
             // This evaluates to a right angle in radians. Adding it to or subtracting it from the
             // segment angle gives the two perpendicular sides of the stroke.
-            double φ = 180 * dblPai / 360;
+            double PI90 = 180 * dblPai / 360;
             int llen;
             double px, py;
             bool idx = true;
@@ -513,10 +513,10 @@ namespace JalvoRia.VBReport8.WPF
                             }
                             if (!clearside)
                             {
-                                p1[0].X = (Math.Cos(θ - φ) * o1) + px;
-                                p1[0].Y = (Math.Sin(θ - φ) * o1) + py;
-                                p1[1].X = (Math.Cos(θ + φ) * o2) + px;
-                                p1[1].Y = (Math.Sin(θ + φ) * o2) + py;
+                                p1[0].X = (Math.Cos(θ - PI90) * o1) + px;
+                                p1[0].Y = (Math.Sin(θ - PI90) * o1) + py;
+                                p1[1].X = (Math.Cos(θ + PI90) * o2) + px;
+                                p1[1].Y = (Math.Sin(θ + PI90) * o2) + py;
                             }
                         }
                         clearside = false;
@@ -596,10 +596,10 @@ namespace JalvoRia.VBReport8.WPF
                         // to both sides.
                         px = (Math.Cos(θ) * (len1 + pl)) + pt[l].X;
                         py = (Math.Sin(θ) * (len1 + pl)) + pt[l].Y;
-                        p1[3].X = (Math.Cos(θ - φ) * o1) + px;
-                        p1[3].Y = (Math.Sin(θ - φ) * o1) + py;
-                        p1[2].X = (Math.Cos(θ + φ) * o2) + px;
-                        p1[2].Y = (Math.Sin(θ + φ) * o2) + py;
+                        p1[3].X = (Math.Cos(θ - PI90) * o1) + px;
+                        p1[3].Y = (Math.Sin(θ - PI90) * o1) + py;
+                        p1[2].X = (Math.Cos(θ + PI90) * o2) + px;
+                        p1[2].Y = (Math.Sin(θ + PI90) * o2) + py;
                         p1[4] = p1[0];
                         // Wide or bitmap-patterned lines are filled as quads, so the ends stay
                         // square instead of using pen caps. Lines with half-width 1 or less use a

@@ -541,7 +541,7 @@ namespace JalvoRia.VBReport8.WPF
             // instead of one.
             Point[] polypt = new Point[count * 2];
 
-            double dPai = 180 * dblPai / 360;
+            double PI90 = 180 * dblPai / 360;
             double dr = 0, ds = 0;
 
             bool sign = false;
@@ -572,9 +572,9 @@ namespace JalvoRia.VBReport8.WPF
                     else
                     {
                         // At an open end there is no neighbouring segment, so the direction of the
-                        // single segment is used with the fixed half-angle dPai.
+                        // single segment is used with the fixed half-angle PI90.
                         ds = GetRadian360(pt[0].X, pt[0].Y, pt[1].X, pt[1].Y);
-                        dr = dPai;
+                        dr = PI90;
                         success = true;
                     }
                 }
@@ -603,7 +603,7 @@ namespace JalvoRia.VBReport8.WPF
                     else
                     {
                         ds = GetRadian360(pt[tt1].X, pt[tt1].Y, pt[tt1 + 1].X, pt[tt1 + 1].Y);
-                        dr = dPai;
+                        dr = PI90;
                         success = true;
                     }
                 }
@@ -616,29 +616,29 @@ namespace JalvoRia.VBReport8.WPF
                     dr = GetRadian360(ptt[0].X, ptt[0].Y, ptt[1].X, ptt[1].Y);
                     ds = GetRadian360(ptt[1].X, ptt[1].Y, ptt[2].X, ptt[2].Y);
 
-                    if (dr > dPai * 2)
+                    if (dr > PI90 * 2)
                     {
-                        if (ds <= dr && ds >= dr - dPai * 2)
+                        if (ds <= dr && ds >= dr - PI90 * 2)
                         {
-                            dr = dPai * 2 + ds - dr;
+                            dr = PI90 * 2 + ds - dr;
                             sign = true;
                         }
                         else
                         {
-                            dr = ((ds > dr) ? dr + dPai * 2 : dr - dPai * 2) - ds;
+                            dr = ((ds > dr) ? dr + PI90 * 2 : dr - PI90 * 2) - ds;
                             sign = false;
                         }
                     }
                     else
                     {
-                        if (ds >= dr && ds <= dr + dPai * 2)
+                        if (ds >= dr && ds <= dr + PI90 * 2)
                         {
-                            dr = dPai * 2 - ds + dr;
+                            dr = PI90 * 2 - ds + dr;
                             sign = false;
                         }
                         else
                         {
-                            dr = ((ds < dr) ? ds + dPai * 4 : ds) - dPai * 2 - dr;
+                            dr = ((ds < dr) ? ds + PI90 * 4 : ds) - PI90 * 2 - dr;
                             sign = true;
                         }
                     }
@@ -651,7 +651,7 @@ namespace JalvoRia.VBReport8.WPF
                 double d = (dr == 0 ? 0 : Math.Abs(off / Math.Sin(dr)) + 0.5);
                 // The bisector direction depends on both the chosen side (flg) and the turn
                 // direction (sign), so the offset stays on the same side of the path throughout.
-                double d3 = ds + (flg ? ((sign) ? (dPai * 2 - dr) : dr) : ((sign) ? -dr : (dPai * 2 + dr)));
+                double d3 = ds + (flg ? ((sign) ? (PI90 * 2 - dr) : dr) : ((sign) ? -dr : (PI90 * 2 + dr)));
 
                 // At a sharp corner, where the bisector point would be more than six times off
                 // away, inner vertices are cut into two points instead of one long spike. This is
@@ -662,11 +662,11 @@ namespace JalvoRia.VBReport8.WPF
                     {
                         if (flg)
                         {
-                            d3 = dPai;
+                            d3 = PI90;
                         }
                         else
                         {
-                            d3 = -dPai;
+                            d3 = -PI90;
                         }
                         int off_l = off;
                         dr = GetRadian360(pt[tt1].X, pt[tt1].Y, pt[tt1 + 1].X, pt[tt1 + 1].Y);
@@ -675,8 +675,8 @@ namespace JalvoRia.VBReport8.WPF
                         tread++;
 
                         dr = GetRadian360(pt[tt1 + 1].X, pt[tt1 + 1].Y, pt[tt1 + 2].X, pt[tt1 + 2].Y);
-                        polypt[tread].X = Math.Cos(dr + dPai * 2) * off_l + Math.Cos(dr + d3) * off + pt[tt1 + 1].X;
-                        polypt[tread].Y = Math.Sin(dr + dPai * 2) * off_l + Math.Sin(dr + d3) * off + pt[tt1 + 1].Y;
+                        polypt[tread].X = Math.Cos(dr + PI90 * 2) * off_l + Math.Cos(dr + d3) * off + pt[tt1 + 1].X;
+                        polypt[tread].Y = Math.Sin(dr + PI90 * 2) * off_l + Math.Sin(dr + d3) * off + pt[tt1 + 1].Y;
                         // The loop increment advances tread again, so this corner uses two output
                         // slots.
                         continue;
