@@ -13,7 +13,7 @@ namespace JalvoRia.VBReport8.WPF {
             int baseColorR, baseColorG, baseColorB;
             int targetColorR, targetColorG, targetColorB;
 
-            int gradiationType;
+            int gradationType;
 
             WPFGradation gradation = new WPFGradation();
             // The whole style value, including any bits besides 0x18, goes to the gradation. Only
@@ -130,8 +130,8 @@ namespace JalvoRia.VBReport8.WPF {
                 // The preset number sits in the top (alpha) byte of color2 with red, green and
                 // blue all zero, so preset k arrives as k * 256 * 256 * 256; preset 3, for
                 // example, is 0x03000000. Any other value matches no case, and no stop is added.
-                gradiationType = color2.ToArgb();
-                switch (gradiationType) {
+                gradationType = color2.ToArgb();
+                switch (gradationType) {
                 // Every preset lists its stops at ascending positions, starting at 0 and ending at
                 // 100, as the two-colour fills do.
                 case 256 * 256 * 256:

@@ -421,7 +421,7 @@ namespace JalvoRia.VBReport8.WPF
             bool dot = ((style & 0xf) == (uint)LineStyle.DOT);
             // The stroke width is converted to screen units and kept at least 1. o1 and o2 are the
             // half-widths on each side of the centre line.
-            double ofs = ConvertValue((double)weight);
+            double ofs = ConvertValue(weight);
             if (ofs == 0)
             {
                 ofs = 1;

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
-using DrawingInt = System.Drawing;
-using DrawingRec = System.Drawing.Rectangle;
 
 namespace JalvoRia.VBReport8.WPF
 {
@@ -16,7 +14,7 @@ namespace JalvoRia.VBReport8.WPF
         /// band layouts (1 to 9).
         /// </summary>
         public void DrawGradation2(double rcX, double rcY, double rcWidth, double rcHeight,
-                Point[] pto, uint type, int per1, int per2, DrawingInt.Color color1, DrawingInt.Color color2)
+                Point[] pto, uint type, int per1, int per2, System.Drawing.Color color1, System.Drawing.Color color2)
         {
             // Sets how many bands the gradient is split into: the shorter span times the covered
             // fraction. For example, with rcX=0, rcWidth=200, rcY=0, rcHeight=100, per1=0 and
@@ -693,7 +691,7 @@ namespace JalvoRia.VBReport8.WPF
         /// Passes the rectangle's Width and Height into the parameters that the other overload
         /// treats as the right and bottom edges.
         /// </summary>
-        internal void MakeCircleArc(Point[] pt, DrawingRec rc, ref int pcnt, int angleS, int angleE)
+        internal void MakeCircleArc(Point[] pt, System.Drawing.Rectangle rc, ref int pcnt, int angleS, int angleE)
         {
             MakeCircleArc(pt, rc.X, rc.Y, rc.Width, rc.Height, ref pcnt, angleS, angleE);
         }

@@ -96,7 +96,7 @@ namespace JalvoRia.VBReport8.WPF
             int prevKind = 0;
             int indent = 0;
             int charWidth = 0;
-            int xMarginMod = Tools.Round9((double)(zoom * 100), (double)Tools.Round9(dblpageZoom * 100, 96));
+            int xMarginMod = Tools.Round9(zoom * 100, Tools.Round9(dblpageZoom * 100, 96));
 
             if (sIdnt != 0) {
                 // sIdnt counts steps of one font height. Example: 10 pt, 96 dpi, xMarginMod 100
@@ -226,10 +226,10 @@ namespace JalvoRia.VBReport8.WPF
                         }
                         int num = (xMax - cnt) / ((sz.Width != 0) ? sz.Width : 1);
                         if (num <= 0) break;
-                        char[] o0s1 = new char[num + 1];
-                        for (int k = 0; k < num; k++) o0s1[k] = cLeft;
-                        o0s1[num] = '\0';
-                        ss1 += new string(o0s1, 0, (num + 1));
+                        char[] fillChars = new char[num + 1];
+                        for (int k = 0; k < num; k++) fillChars[k] = cLeft;
+                        fillChars[num] = '\0';
+                        ss1 += new string(fillChars, 0, (num + 1));
                         // This replaces the text of the first run in the caller's array, so the
                         // caller sees the changed text after this call.
                         textInfo[0].text = ss1;
@@ -529,10 +529,10 @@ namespace JalvoRia.VBReport8.WPF
                                 outLineHeight[outCnt] = szHeight;
                                 int freeh = (org.Height - org.Y) * xMarginMod / 100;
                                 if (alcO97 > 0 && alcO97 <= 90) {
-                                    xMax = (int)((freeh - (((double)(sz.Height)) * Math.Cos(((alcO97 * 2) * dblPai / 360)))) / Math.Sin(((alcO97 * 2) * dblPai / 360)));
+                                    xMax = (int)((freeh - (sz.Height * Math.Cos(((alcO97 * 2) * dblPai / 360)))) / Math.Sin(((alcO97 * 2) * dblPai / 360)));
                                 }
                                 else if (alcO97 != 0) {
-                                    xMax = (int)((freeh - (((double)(sz.Height)) * Math.Cos((((alcO97 - 90) * 2) * dblPai / 360)))) / Math.Sin((((alcO97 - 90) * 2) * dblPai / 360)));
+                                    xMax = (int)((freeh - (sz.Height * Math.Cos((((alcO97 - 90) * 2) * dblPai / 360)))) / Math.Sin((((alcO97 - 90) * 2) * dblPai / 360)));
                                 }
                             }
                             szArray[outCnt][cbCount] = sz;
@@ -649,7 +649,7 @@ namespace JalvoRia.VBReport8.WPF
                 totalHeight += outLineHeight[clcnt];
             }
             if (outCnt > 1) {
-                totalHeight += Tools.Round9((double)(5 * dpiY * zoom / 100), 300) * (outCnt - 1);
+                totalHeight += Tools.Round9(5 * dpiY * zoom / 100, 300) * (outCnt - 1);
             }
             // xTb is a scale in thousandths, and 1000 draws at full size. Example: xMax 200 with a
             // widest line of 250 gives 800, so glyphs are drawn at 80%.
@@ -747,7 +747,7 @@ namespace JalvoRia.VBReport8.WPF
                 if (clcnt > 0) {
                     // yHei advances before the empty-line check, so blank lines still take
                     // vertical space.
-                    yHei += outLineHeight[clcnt - 1] * xTb / 1000 + Tools.Round9((double)(5 * dpiY * zoom / 100), 300);
+                    yHei += outLineHeight[clcnt - 1] * xTb / 1000 + Tools.Round9(5 * dpiY * zoom / 100, 300);
                 }
                 if (output.Length == 0) continue;
 
