@@ -651,7 +651,7 @@ namespace JalvoRia.VBReport8.WPF
                 {
                     // The rectangle starts empty at the int maximum. Width and Height hold the
                     // running maximum X and Y and are only turned into a size when it is drawn.
-                    Rect rOutLine = new System.Windows.Rect(2147483647, 2147483647, 0, 0);
+                    Rect rOutLine = new System.Windows.Rect(int.MaxValue, int.MaxValue, 0, 0);
 
                     for (i = 0; i < 4; i++)
                     {

@@ -885,7 +885,7 @@ namespace JalvoRia.VBReport8.WPF
                 Point[] P = new Point[2];
                 // int.MaxValue marks an underline that has not started yet. After each glyph P[0]
                 // = P[1], so the segments join into one line.
-                P[0].X = P[0].Y = P[1].X = P[1].Y = 2147483647;
+                P[0].X = P[0].Y = P[1].X = P[1].Y = int.MaxValue;
                 bool isOut = true;
                 double kExSpace = 0;
                 cbCount = 0;
@@ -1007,7 +1007,7 @@ namespace JalvoRia.VBReport8.WPF
                                     ry = rc.Height - (int)(outLineHeight[clcnt] * (Math.Cos(((alcO97 * 2) * dblPai / 360))));
                                     ry -= (int)(Math.Sin(((alcO97 * 2) * dblPai / 360)) * (grnToX));
                                     if (fontULine != 0) {
-                                        if (P[0].X == 2147483647) {
+                                        if (P[0].X == int.MaxValue) {
                                             P[0] = new Point(rx + (int)(Math.Cos(((90 - alcO97) * 2) * dblPai / 360) * outLineHeight[clcnt]),
                                                                 ry + (int)(Math.Sin(((90 - alcO97) * 2) * dblPai / 360) * outLineHeight[clcnt]));
                                         }
@@ -1030,7 +1030,7 @@ namespace JalvoRia.VBReport8.WPF
                                     ry -= (int)((outLineHeight[clcnt] * xTb / 1000) * Math.Sin(((180 - alcO97) * 2) * dblPai / 360));
                                     ry += (int)(Math.Cos(((180 - alcO97) * 2) * dblPai / 360) * (grnToX));
                                     if (fontULine != 0) {
-                                        if (P[0].X == 2147483647) {
+                                        if (P[0].X == int.MaxValue) {
                                             P[0] = new Point(rx + (int)(Math.Cos(((alcO97) * 2) * dblPai / 360) * outLineHeight[clcnt]),
                                                                 ry + (int)(Math.Sin(((alcO97) * 2) * dblPai / 360) * outLineHeight[clcnt]));
                                         }
@@ -1058,7 +1058,7 @@ namespace JalvoRia.VBReport8.WPF
                                         radR = Math.Sqrt(tmpP[1].X * tmpP[1].X + tmpP[1].Y * tmpP[1].Y);
                                         int xr = (int)(Math.Cos(radL + angle * 2 * dblPai / 360) * radR) + rc.X + (int)(tmpP[0].X);
                                         int yr = (int)(Math.Sin(radL + angle * 2 * dblPai / 360) * radR) + rc.Y + (int)(tmpP[0].Y);
-                                        if (P[0].X == 2147483647) {
+                                        if (P[0].X == int.MaxValue) {
                                             P[0] = new Point(xr + (int)(Math.Cos(((angle + 90) * 2) * dblPai / 360) * outLineHeight[clcnt]),
                                                                 yr + (int)(Math.Sin(((angle + 90) * 2) * dblPai / 360) * outLineHeight[clcnt]));
                                         }
@@ -1073,7 +1073,7 @@ namespace JalvoRia.VBReport8.WPF
                                     ry = yHei + charWidth;
                                     if (fontULine != 0) {
                                         int fontdot = outCtWidth[clcnt0] * 2 / 3;
-                                        if (P[0].X == 2147483647) {
+                                        if (P[0].X == int.MaxValue) {
                                             P[0] = new Point(grnToX + fontdot, yHei + (outLineHeight[clcnt] * xTb / 1000));
                                         }
                                         P[1] = new Point(grnToX + sz.Width + fontdot, P[0].Y);
