@@ -20,7 +20,7 @@ namespace JalvoRia.VBReport8.WPF
         {
             // The page zoom is turned into a 96-based factor. For example zoom 100 and pageZoom
             // 100 give 96, and zoom 200 gives 192. Integer division truncates the result.
-            int van = (zoom * 96) / pageZoom;
+            int zoom96 = (zoom * 96) / pageZoom;
             if (linepat == null)
             {
                 if ((style & 0xf) == (uint)LineStyle.STANDARD_WAVY)
@@ -238,8 +238,8 @@ namespace JalvoRia.VBReport8.WPF
                 if (((style & 0x3F00) >> 8) != 0)
                 {
                     // This is the pattern tile scale in whole units and is never allowed below 1.
-                    // With 96 dpi and van 96 it gives 9216/100/75 = 1.
-                    int pat_siz = dpiX * van / 100 / 75;
+                    // With 96 dpi and zoom96 96 it gives 9216/100/75 = 1.
+                    int pat_siz = dpiX * zoom96 / 100 / 75;
                     if (pat_siz == 0) pat_siz = 1;
                     if (noDraw == false)
                     {

@@ -544,12 +544,12 @@ namespace JalvoRia.VBReport8.WPF
 
             bool sign = false;
             bool success = false;
-            int tread = 0;
+            int polyCount = 0;
             Point[] ptt = new Point[3];
 
-            // tt1 starts at -1 so the first vertex gets its own pass. tread counts the output
+            // tt1 starts at -1 so the first vertex gets its own pass. polyCount counts the output
             // points and is also advanced inside the sharp-corner branch.
-            for (int tt1 = -1; tt1 < count - 1; tt1++, tread++)
+            for (int tt1 = -1; tt1 < count - 1; tt1++, polyCount++)
             {
                 success = false;
                 //first
@@ -668,22 +668,22 @@ namespace JalvoRia.VBReport8.WPF
                         }
                         int off_l = off;
                         dr = GetRadian360(pt[tt1].X, pt[tt1].Y, pt[tt1 + 1].X, pt[tt1 + 1].Y);
-                        polypt[tread].X = Math.Cos(dr) * off_l + Math.Cos(dr + d3) * off + pt[tt1 + 1].X;
-                        polypt[tread].Y = Math.Sin(dr) * off_l + Math.Sin(dr + d3) * off + pt[tt1 + 1].Y;
-                        tread++;
+                        polypt[polyCount].X = Math.Cos(dr) * off_l + Math.Cos(dr + d3) * off + pt[tt1 + 1].X;
+                        polypt[polyCount].Y = Math.Sin(dr) * off_l + Math.Sin(dr + d3) * off + pt[tt1 + 1].Y;
+                        polyCount++;
 
                         dr = GetRadian360(pt[tt1 + 1].X, pt[tt1 + 1].Y, pt[tt1 + 2].X, pt[tt1 + 2].Y);
-                        polypt[tread].X = Math.Cos(dr + PI90 * 2) * off_l + Math.Cos(dr + d3) * off + pt[tt1 + 1].X;
-                        polypt[tread].Y = Math.Sin(dr + PI90 * 2) * off_l + Math.Sin(dr + d3) * off + pt[tt1 + 1].Y;
-                        // The loop increment advances tread again, so this corner uses two output
+                        polypt[polyCount].X = Math.Cos(dr + PI90 * 2) * off_l + Math.Cos(dr + d3) * off + pt[tt1 + 1].X;
+                        polypt[polyCount].Y = Math.Sin(dr + PI90 * 2) * off_l + Math.Sin(dr + d3) * off + pt[tt1 + 1].Y;
+                        // The loop increment advances polyCount again, so this corner uses two output
                         // slots.
                         continue;
                     }
                 }
-                polypt[tread].X = Math.Cos(d3) * d + pt[tt1 + 1].X;
-                polypt[tread].Y = Math.Sin(d3) * d + pt[tt1 + 1].Y;
+                polypt[polyCount].X = Math.Cos(d3) * d + pt[tt1 + 1].X;
+                polypt[polyCount].Y = Math.Sin(d3) * d + pt[tt1 + 1].Y;
             }
-            count = tread;
+            count = polyCount;
             return polypt;
         }
 
