@@ -675,8 +675,8 @@ namespace JalvoRia.VBReport8.WPF
                         dr = GetRadian360(pt[tt1 + 1].X, pt[tt1 + 1].Y, pt[tt1 + 2].X, pt[tt1 + 2].Y);
                         polypt[polyCount].X = Math.Cos(dr + PI90 * 2) * off_l + Math.Cos(dr + d3) * off + pt[tt1 + 1].X;
                         polypt[polyCount].Y = Math.Sin(dr + PI90 * 2) * off_l + Math.Sin(dr + d3) * off + pt[tt1 + 1].Y;
-                        // The loop increment advances polyCount again, so this corner uses two output
-                        // slots.
+                        // The loop increment advances polyCount again, so this corner uses two
+                        // output slots.
                         continue;
                     }
                 }
