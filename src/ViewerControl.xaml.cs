@@ -3766,8 +3766,8 @@ namespace JalvoRia.VBReport8.WPF
             saveZoom = zoom;
             zoom = 100;
             saveCurrentPage = currentPage;
-            PageMediaSize oldPms = new PageMediaSize(PageMediaSizeName.ISOA4);
-            PageOrientation oldPo = PageOrientation.Unknown;
+            PageMediaSize oldPageMediaSize = new PageMediaSize(PageMediaSizeName.ISOA4);
+            PageOrientation oldOrientation = PageOrientation.Unknown;
 
             int oldNowPage = nowPage;
             printPage = 0;
@@ -3817,10 +3817,10 @@ namespace JalvoRia.VBReport8.WPF
                     // printTicket.
                     if (printJobPageCounter > 0)
                     {
-                        PageMediaSize pms = GetPageMediaSize(vd.paperInfo);
-                        PageOrientation po = vd.orientation == 0 ? PageOrientation.Landscape :
+                        PageMediaSize pageMediaSize = GetPageMediaSize(vd.paperInfo);
+                        PageOrientation orientation = vd.orientation == 0 ? PageOrientation.Landscape :
                             PageOrientation.Portrait;
-                        if (oldPo != po || oldPms.ToString() != pms.ToString())
+                        if (oldOrientation != orientation || oldPageMediaSize.ToString() != pageMediaSize.ToString())
                         {
                             printQueue.CurrentJobSettings.Description = documentName;
                             XpsDocumentWriter xpsDocumentWriter = PrintQueue.CreateXpsDocumentWriter(printQueue);
@@ -3851,13 +3851,13 @@ namespace JalvoRia.VBReport8.WPF
                     printTicket.PageOrientation =
                         vd.orientation == 0 ? PageOrientation.Landscape : PageOrientation.Portrait;
 
-                    // oldPo and oldPms record the media of the pending batch, so that the next
-                    // page's comparison can detect a change.
-                    if( printTicket.PageOrientation != oldPo ||
-                        printTicket.PageMediaSize.ToString() != oldPms.ToString())
+                    // oldOrientation and oldPageMediaSize record the media of the pending batch, so
+                    // that the next page's comparison can detect a change.
+                    if( printTicket.PageOrientation != oldOrientation ||
+                        printTicket.PageMediaSize.ToString() != oldPageMediaSize.ToString())
                     {
-                        oldPo = printTicket.PageOrientation.Value;
-                        oldPms = printTicket.PageMediaSize;
+                        oldOrientation = printTicket.PageOrientation.Value;
+                        oldPageMediaSize = printTicket.PageMediaSize;
                     }
 
                     try
@@ -4732,15 +4732,15 @@ namespace JalvoRia.VBReport8.WPF
                 // the result is from = 3.
                 int sheetPage = pageNo - total;
                 FromTo fromTo = new FromTo(document.ReportInfo[sheetNo].pageInfo);
-                int v = 0;
+                int position = 0;
                 from = 1;
                 while (true)
                 {
                     if (fromTo.Check(from))
                     {
-                        v++;
+                        position++;
                     }
-                    if (v == sheetPage)
+                    if (position == sheetPage)
                     {
                         break;
                     }
